@@ -1,0 +1,8 @@
+namespace TT
+{
+    public interface IInfoWindow
+    {
+        ISessionManager SessionManager { get; set; }
+        IVideoManager VideoManager { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace TT
+{
+    public interface IVideoManager
+    {
+        String FirstVideoFileName { get; set; }
+    }
+}
