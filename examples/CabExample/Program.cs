@@ -16,7 +16,7 @@ class CabExample
         worker.DoWork += (s, e) =>
         {
             if (args[0] == "pack")
-                new CABer() { SourceRootPath = args[1] }.CAB(worker, e, args[2], true);
+                new CABer() { SourceRootPath = System.IO.Path.GetFullPath(args[1]) }.CAB(worker, e, args[2], true);
             else
                 new DeCABer() { CABFullFileName = args[1] }.DeCABWhole(worker, e, args[2], true);
         };

@@ -7,7 +7,7 @@ using System.Xml;
 // ReSharper disable StaticFieldInGenericType
 
 // ReSharper disable once CheckNamespace
-namespace PRIDALIN
+namespace TT
 {
     public class MRUItem<K, V>
     {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 
-using PRIDALIN.Properties;
+using TT.Properties;
 
 // ReSharper disable once CheckNamespace
-namespace PRIDALIN
+namespace TT
 {
     /// <summary>
     /// Helper class to create the placeholder file for updates.

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.IO;
 
-using PRIDALIN.Properties;
-using PRIDALIN.ServiceReference1;
+using TT.Properties;
+using TT.ServiceReference1;
 
 // ReSharper disable once CheckNamespace
-namespace PRIDALIN
+namespace TT
 {
     /// <summary>
     /// This class is the main logic for determining what files should get 

@@ -1,4 +1,4 @@
-namespace PRIDALIN.Properties {
+namespace TT.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -35,17 +35,17 @@ namespace PRIDALIN.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals((_resourceManager), null)) {
-                    global::System.Threading.Monitor.Enter(global::PRIDALIN.Properties.Resources.InternalSyncObject);
+                    global::System.Threading.Monitor.Enter(global::TT.Properties.Resources.InternalSyncObject);
                     try {
                         if (object.ReferenceEquals((_resourceManager), null)) {
-                            global::System.Threading.Interlocked.Exchange(ref _resourceManager, new global::System.Resources.ResourceManager("PRIDALIN.Properties.Resources", typeof(global::PRIDALIN.Properties.Resources).Assembly));
+                            global::System.Threading.Interlocked.Exchange(ref _resourceManager, new global::System.Resources.ResourceManager("TT.Properties.Resources", typeof(global::TT.Properties.Resources).Assembly));
                         }
                     }
                     finally {
-                        global::System.Threading.Monitor.Exit(global::PRIDALIN.Properties.Resources.InternalSyncObject);
+                        global::System.Threading.Monitor.Exit(global::TT.Properties.Resources.InternalSyncObject);
                     }
                 }
-                return global::PRIDALIN.Properties.Resources._resourceManager;
+                return global::TT.Properties.Resources._resourceManager;
             }
         }
         
@@ -65,2479 +65,2479 @@ namespace PRIDALIN.Properties {
 
         public static string AboutText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AboutText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AboutText", _resourceCulture);
             }
         }
         
         public static string AboutTitleText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AboutTitleText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AboutTitleText", _resourceCulture);
             }
         }
         
         public static string AccessErrorCreatingDirectory {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AccessErrorCreatingDirectory", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AccessErrorCreatingDirectory", _resourceCulture);
             }
         }
         
         public static string adtbSpecialThanks_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("adtbSpecialThanks_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("adtbSpecialThanks_Content", _resourceCulture);
             }
         }
         
         public static string adtextBox_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("adtextBox_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("adtextBox_Content", _resourceCulture);
             }
         }
         
         public static string adtextBox1_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("adtextBox1_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("adtextBox1_Content", _resourceCulture);
             }
         }
         
         public static string AllFilesText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AllFilesText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AllFilesText", _resourceCulture);
             }
         }
         
         public static string AppName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AppName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AppName", _resourceCulture);
             }
         }
         
         public static string AppShortName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AppShortName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AppShortName", _resourceCulture);
             }
         }
         
         public static string AssemblyCacheEmpty {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AssemblyCacheEmpty", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AssemblyCacheEmpty", _resourceCulture);
             }
         }
         
         public static string AssemblyCacheErrorTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AssemblyCacheErrorTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AssemblyCacheErrorTitle", _resourceCulture);
             }
         }
         
         public static string AssemblyCacheNotFoundText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("AssemblyCacheNotFoundText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("AssemblyCacheNotFoundText", _resourceCulture);
             }
         }
         
         public static string Blockelement_CodeFormat {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Blockelement_CodeFormat", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Blockelement_CodeFormat", _resourceCulture);
             }
         }
         
         public static string Blockelement_HighlightFormat {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Blockelement_HighlightFormat", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Blockelement_HighlightFormat", _resourceCulture);
             }
         }
         
         public static string Blockelement_TOCFormat {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Blockelement_TOCFormat", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Blockelement_TOCFormat", _resourceCulture);
             }
         }
         
         public static string BootStartInstallation {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("BootStartInstallation", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("BootStartInstallation", _resourceCulture);
             }
         }
         
         public static string BootUpdatesAvailable {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("BootUpdatesAvailable", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("BootUpdatesAvailable", _resourceCulture);
             }
         }
         
         public static string BrowserError {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("BrowserError", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("BrowserError", _resourceCulture);
             }
         }
         
         public static string BrowserException {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("BrowserException", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("BrowserException", _resourceCulture);
             }
         }
         
         public static string btnCheckForUpdates_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("btnCheckForUpdates_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("btnCheckForUpdates_Content", _resourceCulture);
             }
         }
         
         public static string btnCheckForUpdates_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("btnCheckForUpdates_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("btnCheckForUpdates_ToolTip", _resourceCulture);
             }
         }
         
         public static string btnHelp_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("btnHelp_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("btnHelp_ToolTip", _resourceCulture);
             }
         }
         
         public static string btnOpenFile_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("btnOpenFile_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("btnOpenFile_ToolTip", _resourceCulture);
             }
         }
         
         public static string buttonClose_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("buttonClose_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("buttonClose_ToolTip", _resourceCulture);
             }
         }
         
         public static string buttonMinimize_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("buttonMinimize_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("buttonMinimize_ToolTip", _resourceCulture);
             }
         }
         
         public static string CabFileDoesNotExist {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CabFileDoesNotExist", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CabFileDoesNotExist", _resourceCulture);
             }
         }
         
         public static string CabFilesNotFound {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CabFilesNotFound", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CabFilesNotFound", _resourceCulture);
             }
         }
         
         public static string Cancel_Button_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Cancel_Button_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Cancel_Button_Content", _resourceCulture);
             }
         }
         
         public static string CannotConvert {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CannotConvert", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CannotConvert", _resourceCulture);
             }
         }
         
         public static string CanNotFindVideoFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CanNotFindVideoFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CanNotFindVideoFile", _resourceCulture);
             }
         }
         
         public static string cbAutoUpdate_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cbAutoUpdate_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cbAutoUpdate_Content", _resourceCulture);
             }
         }
         
         public static string cbAutoUpdate_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cbAutoUpdate_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cbAutoUpdate_ToolTip", _resourceCulture);
             }
         }
         
         public static string cbPrompt_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cbPrompt_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cbPrompt_Content", _resourceCulture);
             }
         }
         
         public static string cbPrompt_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cbPrompt_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cbPrompt_ToolTip", _resourceCulture);
             }
         }
         
         public static string cecAdd_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cecAdd_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cecAdd_ToolTip", _resourceCulture);
             }
         }
         
         public static string cecDelete_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cecDelete_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cecDelete_ToolTip", _resourceCulture);
             }
         }
         
         public static string cecNext_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cecNext_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cecNext_ToolTip", _resourceCulture);
             }
         }
         
         public static string cecPrev_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("cecPrev_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("cecPrev_ToolTip", _resourceCulture);
             }
         }
         
         public static string CheckboxDeleteTempFiles {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CheckboxDeleteTempFiles", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CheckboxDeleteTempFiles", _resourceCulture);
             }
         }
         
         public static string CheckboxDownloadPrompt {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CheckboxDownloadPrompt", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CheckboxDownloadPrompt", _resourceCulture);
             }
         }
         
         public static string CheckingForUpdates {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CheckingForUpdates", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CheckingForUpdates", _resourceCulture);
             }
         }
         
         public static string ChooseTTMLFileNameDialogCaption {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ChooseTTMLFileNameDialogCaption", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ChooseTTMLFileNameDialogCaption", _resourceCulture);
             }
         }
         
         public static string ChooseTTSFileNameDialogCaption {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ChooseTTSFileNameDialogCaption", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ChooseTTSFileNameDialogCaption", _resourceCulture);
             }
         }
         
         public static string CloseMenuText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CloseMenuText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CloseMenuText", _resourceCulture);
             }
         }
         
         public static string ClosingTrainerToFinishInstall {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ClosingTrainerToFinishInstall", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ClosingTrainerToFinishInstall", _resourceCulture);
             }
         }
         
         public static string CodeButtonText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CodeButtonText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CodeButtonText", _resourceCulture);
             }
         }
         
         public static string CodeFileDoesNotExist {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CodeFileDoesNotExist", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CodeFileDoesNotExist", _resourceCulture);
             }
         }
         
         public static string Codepreftab_btnChooseDir_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_btnChooseDir_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_btnChooseDir_Content", _resourceCulture);
             }
         }
         
         public static string Codepreftab_cbCloseVS_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_cbCloseVS_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_cbCloseVS_Content", _resourceCulture);
             }
         }
         
         public static string Codepreftab_cbCloseVS_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_cbCloseVS_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_cbCloseVS_ToolTip", _resourceCulture);
             }
         }
         
         public static string Codepreftab_cbLanguage_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_cbLanguage_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_cbLanguage_ToolTip", _resourceCulture);
             }
         }
         
         public static string Codepreftab_cbReuseVS_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_cbReuseVS_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_cbReuseVS_Content", _resourceCulture);
             }
         }
         
         public static string Codepreftab_cbReuseVS_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_cbReuseVS_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_cbReuseVS_ToolTip", _resourceCulture);
             }
         }
         
         public static string Codepreftab_cbVSVersion_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_cbVSVersion_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_cbVSVersion_ToolTip", _resourceCulture);
             }
         }
         
         public static string Codepreftab_Language_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_Language_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_Language_Content", _resourceCulture);
             }
         }
         
         public static string Codepreftab_Temp_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_Temp_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_Temp_Content", _resourceCulture);
             }
         }
         
         public static string Codepreftab_VSVersion_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Codepreftab_VSVersion_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Codepreftab_VSVersion_Content", _resourceCulture);
             }
         }
         
         public static string CompressedTrainerFilesText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CompressedTrainerFilesText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CompressedTrainerFilesText", _resourceCulture);
             }
         }
         
         public static string ConnectedToUpdateServer {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ConnectedToUpdateServer", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ConnectedToUpdateServer", _resourceCulture);
             }
         }
         
         public static string CouldNotLocateHelpFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CouldNotLocateHelpFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CouldNotLocateHelpFile", _resourceCulture);
             }
         }
         
         public static string CouldNotReplaceFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("CouldNotReplaceFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("CouldNotReplaceFile", _resourceCulture);
             }
         }
         
         public static string DatabaseSetupRequiredMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DatabaseSetupRequiredMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DatabaseSetupRequiredMessage", _resourceCulture);
             }
         }
         
         public static string DatabaseSetupRequiredTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DatabaseSetupRequiredTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DatabaseSetupRequiredTitle", _resourceCulture);
             }
         }
         
         public static string DB_COLUMN_INSTANCE {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_COLUMN_INSTANCE", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_COLUMN_INSTANCE", _resourceCulture);
             }
         }
         
         public static string DB_COLUMN_ISCLUSTERED {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_COLUMN_ISCLUSTERED", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_COLUMN_ISCLUSTERED", _resourceCulture);
             }
         }
         
         public static string DB_COLUMN_SERVER {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_COLUMN_SERVER", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_COLUMN_SERVER", _resourceCulture);
             }
         }
         
         public static string DB_COLUMN_VERSION {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_COLUMN_VERSION", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_COLUMN_VERSION", _resourceCulture);
             }
         }
         
         public static string DB_DB_ADVENTUREWORKS {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_DB_ADVENTUREWORKS", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_DB_ADVENTUREWORKS", _resourceCulture);
             }
         }
         
         public static string DB_DB_DEFAULT {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_DB_DEFAULT", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_DB_DEFAULT", _resourceCulture);
             }
         }
         
         public static string DB_DB_MASTER {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_DB_MASTER", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_DB_MASTER", _resourceCulture);
             }
         }
         
         public static string DB_DB_NORTHWIND {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_DB_NORTHWIND", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_DB_NORTHWIND", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_CANTFINDCONNSTRINGATTRIB {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_CANTFINDCONNSTRINGATTRIB", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_CANTFINDCONNSTRINGATTRIB", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_CONNECTIONFAILED {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_CONNECTIONFAILED", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_CONNECTIONFAILED", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_DATASOURCE {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_DATASOURCE", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_DATASOURCE", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_DBCONFIG {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_DBCONFIG", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_DBCONFIG", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_INVALIDAUTHENTICATIONMETHOD {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_INVALIDAUTHENTICATIONMETHOD", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_INVALIDAUTHENTICATIONMETHOD", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_INVALIDCONNSTRING {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_INVALIDCONNSTRING", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_INVALIDCONNSTRING", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_INVALIDDB {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_INVALIDDB", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_INVALIDDB", _resourceCulture);
             }
         }
         
         public static string DB_ERROR_LOCATING {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ERROR_LOCATING", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ERROR_LOCATING", _resourceCulture);
             }
         }
         
         public static string db_Label_1_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("db_Label_1_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("db_Label_1_Content", _resourceCulture);
             }
         }
         
         public static string DB_ODP_DATABASECONFIGURATION {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_ODP_DATABASECONFIGURATION", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_ODP_DATABASECONFIGURATION", _resourceCulture);
             }
         }
         
         public static string DB_OKBUTTON_TEXT {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_OKBUTTON_TEXT", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_OKBUTTON_TEXT", _resourceCulture);
             }
         }
         
         public static string DB_PATH_DATABASE {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PATH_DATABASE", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PATH_DATABASE", _resourceCulture);
             }
         }
         
         public static string DB_PATH_SUFFIX_BIN {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PATH_SUFFIX_BIN", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PATH_SUFFIX_BIN", _resourceCulture);
             }
         }
         
         public static string DB_PROPERTY_AUTHENTICATIONMETHOD {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_AUTHENTICATIONMETHOD", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_AUTHENTICATIONMETHOD", _resourceCulture);
             }
         }
         
         public static string DB_PROPERTY_AUTHMETHOD_SQLSERVER {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_AUTHMETHOD_SQLSERVER", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_AUTHMETHOD_SQLSERVER", _resourceCulture);
             }
         }
         
         public static string DB_PROPERTY_AUTHMETHOD_WINDOWSINTEGRATED {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_AUTHMETHOD_WINDOWSINTEGRATED", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_AUTHMETHOD_WINDOWSINTEGRATED", _resourceCulture);
             }
         }
         
         public static string DB_PROPERTY_DATASOURCE {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_DATASOURCE", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_DATASOURCE", _resourceCulture);
             }
         }
         
         public static string DB_PROPERTY_SQLPASSWORD {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_SQLPASSWORD", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_SQLPASSWORD", _resourceCulture);
             }
         }
         
         public static string DB_PROPERTY_SQLUSER {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_SQLUSER", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_PROPERTY_SQLUSER", _resourceCulture);
             }
         }
         
         public static string DB_REGEX_CONNSTRING_ATTRIB {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_REGEX_CONNSTRING_ATTRIB", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_REGEX_CONNSTRING_ATTRIB", _resourceCulture);
             }
         }
         
         public static string DB_REGEX_CONNSTRING_SECTION {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_REGEX_CONNSTRING_SECTION", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_REGEX_CONNSTRING_SECTION", _resourceCulture);
             }
         }
         
         public static string DB_REGEX_INITCAT {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_REGEX_INITCAT", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_REGEX_INITCAT", _resourceCulture);
             }
         }
         
         public static string DB_RESULT_TESTCONNECTION {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTCONNECTION", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTCONNECTION", _resourceCulture);
             }
         }
         
         public static string DB_RESULT_TESTCONNECTION_FAIL {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTCONNECTION_FAIL", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTCONNECTION_FAIL", _resourceCulture);
             }
         }
         
         public static string DB_RESULT_TESTCONNECTION_SUCCESS {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTCONNECTION_SUCCESS", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTCONNECTION_SUCCESS", _resourceCulture);
             }
         }
         
         public static string DB_RESULT_TESTTITLE {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTTITLE", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_RESULT_TESTTITLE", _resourceCulture);
             }
         }
         
         public static string DB_SECTION_CONNSTRING {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_SECTION_CONNSTRING", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_SECTION_CONNSTRING", _resourceCulture);
             }
         }
         
         public static string DB_SQLAUTHENTICATION {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_SQLAUTHENTICATION", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_SQLAUTHENTICATION", _resourceCulture);
             }
         }
         
         public static string DB_SQLCOMMAND_CHECK_DB_EXISTS {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_SQLCOMMAND_CHECK_DB_EXISTS", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_SQLCOMMAND_CHECK_DB_EXISTS", _resourceCulture);
             }
         }
         
         public static string DB_VERSION_SQLSERVER {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_VERSION_SQLSERVER", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_VERSION_SQLSERVER", _resourceCulture);
             }
         }
         
         public static string DB_WINDOWSINTEGRATED1 {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_WINDOWSINTEGRATED1", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_WINDOWSINTEGRATED1", _resourceCulture);
             }
         }
         
         public static string DB_WINDOWSINTEGRATED2 {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_WINDOWSINTEGRATED2", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_WINDOWSINTEGRATED2", _resourceCulture);
             }
         }
         
         public static string DB_WINDOWSINTEGRATED3 {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DB_WINDOWSINTEGRATED3", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DB_WINDOWSINTEGRATED3", _resourceCulture);
             }
         }
         
         public static string dbbtnRefresh_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbbtnRefresh_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbbtnRefresh_Content", _resourceCulture);
             }
         }
         
         public static string dbbtnRefresh_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbbtnRefresh_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbbtnRefresh_ToolTip", _resourceCulture);
             }
         }
         
         public static string dbbtnRefreshing_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbbtnRefreshing_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbbtnRefreshing_Content", _resourceCulture);
             }
         }
         
         public static string dbbtnTestConnection_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbbtnTestConnection_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbbtnTestConnection_Content", _resourceCulture);
             }
         }
         
         public static string dbbtnTestConnection_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbbtnTestConnection_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbbtnTestConnection_ToolTip", _resourceCulture);
             }
         }
         
         public static string dbcbAuthenticationMethod_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbcbAuthenticationMethod_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbcbAuthenticationMethod_ToolTip", _resourceCulture);
             }
         }
         
         public static string dbcbDataSource_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbcbDataSource_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbcbDataSource_ToolTip", _resourceCulture);
             }
         }
         
         public static string dbLabel_2_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbLabel_2_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbLabel_2_Content", _resourceCulture);
             }
         }
         
         public static string dblblPassword_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dblblPassword_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dblblPassword_Content", _resourceCulture);
             }
         }
         
         public static string dblblUsername_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dblblUsername_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dblblUsername_Content", _resourceCulture);
             }
         }
         
         public static string dbtbPassword_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("dbtbPassword_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("dbtbPassword_ToolTip", _resourceCulture);
             }
         }
         
         public static string DefaaultNewSessionTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DefaaultNewSessionTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DefaaultNewSessionTitle", _resourceCulture);
             }
         }
         
         public static string DefaultNewSessionAuthor {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DefaultNewSessionAuthor", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DefaultNewSessionAuthor", _resourceCulture);
             }
         }
         
         public static string DefaultNewSessionCompany {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DefaultNewSessionCompany", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DefaultNewSessionCompany", _resourceCulture);
             }
         }
         
         public static string DefaultNewSessionDescription {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DefaultNewSessionDescription", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DefaultNewSessionDescription", _resourceCulture);
             }
         }
         
         public static string DefaultNewSessionEmail {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DefaultNewSessionEmail", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DefaultNewSessionEmail", _resourceCulture);
             }
         }
         
         public static string DeleteFilesWarningMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DeleteFilesWarningMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DeleteFilesWarningMessage", _resourceCulture);
             }
         }
         
         public static string DeleteFilesWarningTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DeleteFilesWarningTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DeleteFilesWarningTitle", _resourceCulture);
             }
         }
         
         public static string DirectoryDoesNotExist {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DirectoryDoesNotExist", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DirectoryDoesNotExist", _resourceCulture);
             }
         }
         
         public static string DisplayComponentsNeeded {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DisplayComponentsNeeded", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DisplayComponentsNeeded", _resourceCulture);
             }
         }
         
         public static string DotnetFwk35Required {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DotnetFwk35Required", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DotnetFwk35Required", _resourceCulture);
             }
         }
         
         public static string DownloadComplete {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DownloadComplete", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DownloadComplete", _resourceCulture);
             }
         }
         
         public static string DownloadComponentQuestion {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DownloadComponentQuestion", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DownloadComponentQuestion", _resourceCulture);
             }
         }
         
         public static string DownLoadFailed {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DownLoadFailed", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DownLoadFailed", _resourceCulture);
             }
         }
         
         public static string DownloadingAndInstalling {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DownloadingAndInstalling", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DownloadingAndInstalling", _resourceCulture);
             }
         }
         
         public static string DownloadingFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DownloadingFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DownloadingFile", _resourceCulture);
             }
         }
         
         public static string DownloadQuestionIgnore {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DownloadQuestionIgnore", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DownloadQuestionIgnore", _resourceCulture);
             }
         }
         
         public static string DuplicateKeyExists {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("DuplicateKeyExists", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("DuplicateKeyExists", _resourceCulture);
             }
         }
         
         public static string E_Old_VS_Version {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("E_Old_VS_Version", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("E_Old_VS_Version", _resourceCulture);
             }
         }
         
         public static string E_Unsupported_FWK_Version {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("E_Unsupported_FWK_Version", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("E_Unsupported_FWK_Version", _resourceCulture);
             }
         }
         
         public static string E_Unsupported_Language {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("E_Unsupported_Language", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("E_Unsupported_Language", _resourceCulture);
             }
         }
         
         public static string E_Unsupported_VS_Version {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("E_Unsupported_VS_Version", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("E_Unsupported_VS_Version", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_btnBrowseCodeFile_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseCodeFile_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseCodeFile_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_btnBrowseCodeFolder_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseCodeFolder_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseCodeFolder_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_btnBrowsePreviewFile_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowsePreviewFile_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowsePreviewFile_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_btnBrowseSolutionFile_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseSolutionFile_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseSolutionFile_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_btnBrowseStartingLineNumber_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseStartingLineNumber_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnBrowseStartingLineNumber_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_btnCancel_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnCancel_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnCancel_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_btnSave_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnSave_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_btnSave_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_CodeFile_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_CodeFile_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_CodeFile_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_Description {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Description", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Description", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_EditCodeExample {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_EditCodeExample", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_EditCodeExample", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_Folder {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Folder", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Folder", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_Offset {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Offset", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Offset", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_PreviewFile_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_PreviewFile_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_PreviewFile_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_SolutionFile_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_SolutionFile_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_SolutionFile_Content", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_Title {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Title", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_Title", _resourceCulture);
             }
         }
         
         public static string Editcodeexamples_WindowTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editcodeexamples_WindowTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editcodeexamples_WindowTitle", _resourceCulture);
             }
         }
         
         public static string EditcodeexamplesCodeFileToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("EditcodeexamplesCodeFileToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("EditcodeexamplesCodeFileToolTip", _resourceCulture);
             }
         }
         
         public static string EditcodeexamplesSetter5 {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("EditcodeexamplesSetter5", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("EditcodeexamplesSetter5", _resourceCulture);
             }
         }
         
         public static string EditcodeexamplesSetter7 {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("EditcodeexamplesSetter7", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("EditcodeexamplesSetter7", _resourceCulture);
             }
         }
         
         public static string EditcodeexamplestbCodeFolderToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("EditcodeexamplestbCodeFolderToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("EditcodeexamplestbCodeFolderToolTip", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Author_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Author_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Author_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_AvailableComponents_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_AvailableComponents_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_AvailableComponents_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Browse_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Browse_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Browse_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Cancel_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Cancel_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Cancel_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Company_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Company_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Company_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_CurrentSessionComponents_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_CurrentSessionComponents_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_CurrentSessionComponents_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Date_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Date_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Date_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Description_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Description_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Description_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Duration_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Duration_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Duration_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Email_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Email_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Email_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_ProgrammingLanguages_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_ProgrammingLanguages_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_ProgrammingLanguages_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Save_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Save_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Save_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_SessionInfo_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_SessionInfo_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_SessionInfo_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Title_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Title_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Title_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_Version_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_Version_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_Version_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_VideoFile_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_VideoFile_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_VideoFile_Content", _resourceCulture);
             }
         }
         
         public static string Editmetadata_VSVersions_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Editmetadata_VSVersions_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Editmetadata_VSVersions_Content", _resourceCulture);
             }
         }
         
         public static string ErrorCreatingCodeExampleText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorCreatingCodeExampleText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorCreatingCodeExampleText", _resourceCulture);
             }
         }
         
         public static string ErrorCreatingCodeExampleTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorCreatingCodeExampleTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorCreatingCodeExampleTitle", _resourceCulture);
             }
         }
         
         public static string ErrorDecompressingCABFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorDecompressingCABFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorDecompressingCABFile", _resourceCulture);
             }
         }
         
         public static string ErrorIncompleteStartpoint {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorIncompleteStartpoint", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorIncompleteStartpoint", _resourceCulture);
             }
         }
         
         public static string ErrorIncompleteStartpointTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorIncompleteStartpointTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorIncompleteStartpointTitle", _resourceCulture);
             }
         }
         
         public static string ErrorLaunchingHelp {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorLaunchingHelp", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorLaunchingHelp", _resourceCulture);
             }
         }
         
         public static string ErrorLaunchingWelcomeVideo {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorLaunchingWelcomeVideo", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorLaunchingWelcomeVideo", _resourceCulture);
             }
         }
         
         public static string ErrorLoadingSolution {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorLoadingSolution", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorLoadingSolution", _resourceCulture);
             }
         }
         
         public static string ErrorLoadingUserProfileText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorLoadingUserProfileText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorLoadingUserProfileText", _resourceCulture);
             }
         }
         
         public static string ErrorLoadingUserProfileTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorLoadingUserProfileTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorLoadingUserProfileTitle", _resourceCulture);
             }
         }
         
         public static string ErrorLoadingVideo {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorLoadingVideo", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorLoadingVideo", _resourceCulture);
             }
         }
         
         public static string ErrorReadingCodeFromCABFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorReadingCodeFromCABFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorReadingCodeFromCABFile", _resourceCulture);
             }
         }
         
         public static string ErrorReadingManifestFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorReadingManifestFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorReadingManifestFile", _resourceCulture);
             }
         }
         
         public static string ErrorReadingManifestFromCABFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorReadingManifestFromCABFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorReadingManifestFromCABFile", _resourceCulture);
             }
         }
         
         public static string ErrorReadingVideoFromCABFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorReadingVideoFromCABFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorReadingVideoFromCABFile", _resourceCulture);
             }
         }
         
         public static string ErrorSavingUserProfileText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorSavingUserProfileText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorSavingUserProfileText", _resourceCulture);
             }
         }
         
         public static string ErrorSavingUserProfileTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ErrorSavingUserProfileTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ErrorSavingUserProfileTitle", _resourceCulture);
             }
         }
         
         public static string ExitFullscreenMode {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ExitFullscreenMode", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ExitFullscreenMode", _resourceCulture);
             }
         }
         
         public static string ExitName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ExitName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ExitName", _resourceCulture);
             }
         }
         
         public static string ExitText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ExitText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ExitText", _resourceCulture);
             }
         }
         
         public static string FailedToCopyCachedDLLs {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FailedToCopyCachedDLLs", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FailedToCopyCachedDLLs", _resourceCulture);
             }
         }
         
         public static string FailedToCreateUniqueTempDirectory {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FailedToCreateUniqueTempDirectory", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FailedToCreateUniqueTempDirectory", _resourceCulture);
             }
         }
         
         public static string FailedToReplaceReferences {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FailedToReplaceReferences", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FailedToReplaceReferences", _resourceCulture);
             }
         }
         
         public static string FileError {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FileError", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FileError", _resourceCulture);
             }
         }
         
         public static string FileMenuText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FileMenuText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FileMenuText", _resourceCulture);
             }
         }
         
         public static string FileType_Root {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FileType_Root", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FileType_Root", _resourceCulture);
             }
         }
         
         public static string Folder_Xml {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Folder_Xml", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Folder_Xml", _resourceCulture);
             }
         }
         
         public static string FullScreenName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FullScreenName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FullScreenName", _resourceCulture);
             }
         }
         
         public static string FullScreenText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("FullScreenText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("FullScreenText", _resourceCulture);
             }
         }
         
         public static string HelpName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("HelpName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("HelpName", _resourceCulture);
             }
         }
         
         public static string HelpText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("HelpText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("HelpText", _resourceCulture);
             }
         }
         
         public static string Highlights_Add_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Highlights_Add_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Highlights_Add_Tooltip", _resourceCulture);
             }
         }
         
         public static string Highlights_Delete_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Highlights_Delete_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Highlights_Delete_Tooltip", _resourceCulture);
             }
         }
         
         public static string Highlights_lbHighlightsStyle_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Highlights_lbHighlightsStyle_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Highlights_lbHighlightsStyle_Tooltip", _resourceCulture);
             }
         }
         
         public static string Highlights_MenuItem1_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Highlights_MenuItem1_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Highlights_MenuItem1_Header", _resourceCulture);
             }
         }
         
         public static string Highlights_menuOffset_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Highlights_menuOffset_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Highlights_menuOffset_Header", _resourceCulture);
             }
         }
         
         public static string Highlights_Next_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Highlights_Next_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Highlights_Next_Tooltip", _resourceCulture);
             }
         }
         
         public static string Highlights_Prev_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Highlights_Prev_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Highlights_Prev_Tooltip", _resourceCulture);
             }
         }
         
         public static string Info_btnEdit_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_btnEdit_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_btnEdit_Content", _resourceCulture);
             }
         }
         
         public static string Info_btnEdit_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_btnEdit_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_btnEdit_Tooltip", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock1_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock1_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock1_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock10_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock10_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock10_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock11_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock11_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock11_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock12_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock12_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock12_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock2_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock2_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock2_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock3_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock3_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock3_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock4_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock4_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock4_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock5_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock5_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock5_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock6_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock6_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock6_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock7_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock7_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock7_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock8_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock8_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock8_Content", _resourceCulture);
             }
         }
         
         public static string Info_TextBlock9_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Info_TextBlock9_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Info_TextBlock9_Content", _resourceCulture);
             }
         }
         
         public static string InstallComplete {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("InstallComplete", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("InstallComplete", _resourceCulture);
             }
         }
         
         public static string InstallingFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("InstallingFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("InstallingFile", _resourceCulture);
             }
         }
         
         public static string InvalidManifestFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("InvalidManifestFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("InvalidManifestFile", _resourceCulture);
             }
         }
         
         public static string KeyNotFound {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("KeyNotFound", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("KeyNotFound", _resourceCulture);
             }
         }
         
         public static string LaunchFullscreenMode {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("LaunchFullscreenMode", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("LaunchFullscreenMode", _resourceCulture);
             }
         }
         
         public static string LaunchTooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("LaunchTooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("LaunchTooltip", _resourceCulture);
             }
         }
         
         public static string LaunchTrainer {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("LaunchTrainer", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("LaunchTrainer", _resourceCulture);
             }
         }
         
         public static string MatchNotFoundInAssemblyCacheText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("MatchNotFoundInAssemblyCacheText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("MatchNotFoundInAssemblyCacheText", _resourceCulture);
             }
         }
         
         public static string mcbtnPause_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("mcbtnPause_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("mcbtnPause_ToolTip", _resourceCulture);
             }
         }
         
         public static string mcbtnPlay_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("mcbtnPlay_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("mcbtnPlay_ToolTip", _resourceCulture);
             }
         }
         
         public static string mcbtnStop_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("mcbtnStop_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("mcbtnStop_ToolTip", _resourceCulture);
             }
         }
         
         public static string mcButton_1_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("mcButton_1_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("mcButton_1_ToolTip", _resourceCulture);
             }
         }
         
         public static string mcButton_2_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("mcButton_2_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("mcButton_2_ToolTip", _resourceCulture);
             }
         }
         
         public static string MinimizeName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("MinimizeName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("MinimizeName", _resourceCulture);
             }
         }
         
         public static string MinimizeText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("MinimizeText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("MinimizeText", _resourceCulture);
             }
         }
         
         public static string MissingPrerequisitesTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("MissingPrerequisitesTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("MissingPrerequisitesTitle", _resourceCulture);
             }
         }
         
         public static string ModeMenuText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ModeMenuText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ModeMenuText", _resourceCulture);
             }
         }
         
         public static string NewMenuInputGesture {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("NewMenuInputGesture", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("NewMenuInputGesture", _resourceCulture);
             }
         }
         
         public static string NewMenuText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("NewMenuText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("NewMenuText", _resourceCulture);
             }
         }
         
         public static string NoSourceCodeForThisOffset {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("NoSourceCodeForThisOffset", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("NoSourceCodeForThisOffset", _resourceCulture);
             }
         }
         
         public static string NoUpdatesFound {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("NoUpdatesFound", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("NoUpdatesFound", _resourceCulture);
             }
         }
         
         public static string OpenButtonText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("OpenButtonText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("OpenButtonText", _resourceCulture);
             }
         }
         
         public static string OpenButtonWidth {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("OpenButtonWidth", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("OpenButtonWidth", _resourceCulture);
             }
         }
         
         public static string OpenFileExpressMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("OpenFileExpressMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("OpenFileExpressMessage", _resourceCulture);
             }
         }
         
         public static string OpenFileExpressTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("OpenFileExpressTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("OpenFileExpressTitle", _resourceCulture);
             }
         }
         
         public static string OpenMenuText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("OpenMenuText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("OpenMenuText", _resourceCulture);
             }
         }
         
         public static string OperationNotComplete {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("OperationNotComplete", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("OperationNotComplete", _resourceCulture);
             }
         }
         
         public static string PicFilesText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PicFilesText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PicFilesText", _resourceCulture);
             }
         }
         
         public static string PicFileTypes {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PicFileTypes", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PicFileTypes", _resourceCulture);
             }
         }
         
         public static string PlayerModeAuthorName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PlayerModeAuthorName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PlayerModeAuthorName", _resourceCulture);
             }
         }
         
         public static string PlayerModeAuthorText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PlayerModeAuthorText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PlayerModeAuthorText", _resourceCulture);
             }
         }
         
         public static string PlayerModePlaybackName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PlayerModePlaybackName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PlayerModePlaybackName", _resourceCulture);
             }
         }
         
         public static string PlayerModePlaybackText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PlayerModePlaybackText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PlayerModePlaybackText", _resourceCulture);
             }
         }
         
         public static string Preferences_Button_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Preferences_Button_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Preferences_Button_Content", _resourceCulture);
             }
         }
         
         public static string Preferences_Button_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Preferences_Button_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Preferences_Button_Tooltip", _resourceCulture);
             }
         }
         
         public static string PrefsCodeTabText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsCodeTabText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsCodeTabText", _resourceCulture);
             }
         }
         
         public static string PrefsCultureAutomatic {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsCultureAutomatic", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsCultureAutomatic", _resourceCulture);
             }
         }
         
         public static string PrefsCultureLabel {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsCultureLabel", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsCultureLabel", _resourceCulture);
             }
         }
         
         public static string PrefsCultureTooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsCultureTooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsCultureTooltip", _resourceCulture);
             }
         }
         
         public static string PrefsDatabaseTabText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsDatabaseTabText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsDatabaseTabText", _resourceCulture);
             }
         }
         
         public static string PrefsName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsName", _resourceCulture);
             }
         }
         
         public static string PrefsText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsText", _resourceCulture);
             }
         }
         
         public static string PrefsTrainerTabText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsTrainerTabText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsTrainerTabText", _resourceCulture);
             }
         }
         
         public static string PrefsUpdatesTabText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PrefsUpdatesTabText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PrefsUpdatesTabText", _resourceCulture);
             }
         }
         
         public static string PreviewImageDoesNotExist {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PreviewImageDoesNotExist", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PreviewImageDoesNotExist", _resourceCulture);
             }
         }
         
         public static string ProgressCopyingFiles {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressCopyingFiles", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressCopyingFiles", _resourceCulture);
             }
         }
         
         public static string ProgressCopyingSolutionFiles {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressCopyingSolutionFiles", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressCopyingSolutionFiles", _resourceCulture);
             }
         }
         
         public static string ProgressCreatingPlaceholders {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressCreatingPlaceholders", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressCreatingPlaceholders", _resourceCulture);
             }
         }
         
         public static string ProgressDeletingTempFiles {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressDeletingTempFiles", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressDeletingTempFiles", _resourceCulture);
             }
         }
         
         public static string ProgressDeletingUnwantedFiles {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressDeletingUnwantedFiles", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressDeletingUnwantedFiles", _resourceCulture);
             }
         }
         
         public static string ProgressExtractingVideo {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressExtractingVideo", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressExtractingVideo", _resourceCulture);
             }
         }
         
         public static string ProgressInitializingSB {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressInitializingSB", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressInitializingSB", _resourceCulture);
             }
         }
         
         public static string ProgressLoadingCodeExamples {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressLoadingCodeExamples", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressLoadingCodeExamples", _resourceCulture);
             }
         }
         
         public static string ProgressLoadingDLLs {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressLoadingDLLs", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressLoadingDLLs", _resourceCulture);
             }
         }
         
         public static string ProgressLoadingSession {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressLoadingSession", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressLoadingSession", _resourceCulture);
             }
         }
         
         public static string ProgressLoadingSolution {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressLoadingSolution", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressLoadingSolution", _resourceCulture);
             }
         }
         
         public static string ProgressLoadingSolutionIntoVS {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressLoadingSolutionIntoVS", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressLoadingSolutionIntoVS", _resourceCulture);
             }
         }
         
         public static string ProgressPublishing {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressPublishing", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressPublishing", _resourceCulture);
             }
         }
         
         public static string ProgressPublishingFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressPublishingFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressPublishingFile", _resourceCulture);
             }
         }
         
         public static string ProgressReadingTOC {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressReadingTOC", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressReadingTOC", _resourceCulture);
             }
         }
         
         public static string ProgressStartingVideo {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressStartingVideo", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressStartingVideo", _resourceCulture);
             }
         }
         
         public static string ProgressStartingVS {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressStartingVS", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressStartingVS", _resourceCulture);
             }
         }
         
         public static string ProgressUncompressingFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressUncompressingFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressUncompressingFile", _resourceCulture);
             }
         }
         
         public static string ProgressUnpackingSession {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ProgressUnpackingSession", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ProgressUnpackingSession", _resourceCulture);
             }
         }
         
         public static string PromptDownloadAdventureWorks {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PromptDownloadAdventureWorks", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PromptDownloadAdventureWorks", _resourceCulture);
             }
         }
         
         public static string PublishCompleteMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishCompleteMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishCompleteMessage", _resourceCulture);
             }
         }
         
         public static string PublishCompleteTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishCompleteTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishCompleteTitle", _resourceCulture);
             }
         }
         
         public static string PublishErrorCopyToTempArea {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishErrorCopyToTempArea", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishErrorCopyToTempArea", _resourceCulture);
             }
         }
         
         public static string PublishErrorCouldNotDeleteDLL {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishErrorCouldNotDeleteDLL", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishErrorCouldNotDeleteDLL", _resourceCulture);
             }
         }
         
         public static string PublishErrorTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishErrorTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishErrorTitle", _resourceCulture);
             }
         }
         
         public static string PublishName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishName", _resourceCulture);
             }
         }
         
         public static string PublishText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishText", _resourceCulture);
             }
         }
         
         public static string PublishTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("PublishTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("PublishTitle", _resourceCulture);
             }
         }
         
         public static string RequestOptionalComponents {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("RequestOptionalComponents", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("RequestOptionalComponents", _resourceCulture);
             }
         }
         
         public static string Run_1_Text {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Run_1_Text", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Run_1_Text", _resourceCulture);
             }
         }
         
         public static string Save_Button_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Save_Button_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Save_Button_Content", _resourceCulture);
             }
         }
         
         public static string SaveMenuText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SaveMenuText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SaveMenuText", _resourceCulture);
             }
         }
         
         public static string SessionAlreadyLoadingMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SessionAlreadyLoadingMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SessionAlreadyLoadingMessage", _resourceCulture);
             }
         }
         
         public static string SessionAlreadyLoadingTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SessionAlreadyLoadingTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SessionAlreadyLoadingTitle", _resourceCulture);
             }
         }
         
         public static string SessionFileDoesNotExistFormatString {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SessionFileDoesNotExistFormatString", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SessionFileDoesNotExistFormatString", _resourceCulture);
             }
         }
         
         public static string SessionFileDoesNotExistTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SessionFileDoesNotExistTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SessionFileDoesNotExistTitle", _resourceCulture);
             }
         }
         
         public static string SessionSavedMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SessionSavedMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SessionSavedMessage", _resourceCulture);
             }
         }
         
         public static string SessionSavedTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SessionSavedTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SessionSavedTitle", _resourceCulture);
             }
         }
         
         public static string ShowCodeName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ShowCodeName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ShowCodeName", _resourceCulture);
             }
         }
         
         public static string ShowCodeText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ShowCodeText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ShowCodeText", _resourceCulture);
             }
         }
         
         public static string SlnFilesText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SlnFilesText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SlnFilesText", _resourceCulture);
             }
         }
         
         public static string SolutionFileDoesNotExist {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SolutionFileDoesNotExist", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SolutionFileDoesNotExist", _resourceCulture);
             }
         }
         
         public static string SubmenuItemWidth {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("SubmenuItemWidth", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("SubmenuItemWidth", _resourceCulture);
             }
         }
         
         public static string tbCurrentTime_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tbCurrentTime_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tbCurrentTime_ToolTip", _resourceCulture);
             }
         }
         
         public static string tbDuration_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tbDuration_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tbDuration_ToolTip", _resourceCulture);
             }
         }
         
         public static string telerikFullScreenButton_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("telerikFullScreenButton_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("telerikFullScreenButton_ToolTip", _resourceCulture);
             }
         }
         
         public static string Teleriklogocontrol_Grid_1_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Teleriklogocontrol_Grid_1_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Teleriklogocontrol_Grid_1_ToolTip", _resourceCulture);
             }
         }
         
         public static string TeleriklogoToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TeleriklogoToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TeleriklogoToolTip", _resourceCulture);
             }
         }
         
         public static string TitleChooseSaveDirectory {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TitleChooseSaveDirectory", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TitleChooseSaveDirectory", _resourceCulture);
             }
         }
         
         public static string TitleChooseTempDirectory {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TitleChooseTempDirectory", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TitleChooseTempDirectory", _resourceCulture);
             }
         }
         
         public static string TitleChooseUncompressDirectory {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TitleChooseUncompressDirectory", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TitleChooseUncompressDirectory", _resourceCulture);
             }
         }
         
         public static string TitleDownloadRequired {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TitleDownloadRequired", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TitleDownloadRequired", _resourceCulture);
             }
         }
         
         public static string TitleNoTitleFound {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TitleNoTitleFound", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TitleNoTitleFound", _resourceCulture);
             }
         }
         
         public static string Toc_Add_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_Add_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_Add_ToolTip", _resourceCulture);
             }
         }
         
         public static string Toc_Delete_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_Delete_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_Delete_ToolTip", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_1_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_1_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_1_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_10_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_10_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_10_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_11_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_11_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_11_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_12_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_12_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_12_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_13_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_13_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_13_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_15_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_15_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_15_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_16_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_16_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_16_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_2_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_2_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_2_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_3_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_3_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_3_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_4_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_4_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_4_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_5_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_5_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_5_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_6_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_6_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_6_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_7_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_7_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_7_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_8_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_8_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_8_Header", _resourceCulture);
             }
         }
         
         public static string Toc_MenuItem_9_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_9_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toc_MenuItem_9_Header", _resourceCulture);
             }
         }
         
         public static string Toctreeviewitem_Text {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Toctreeviewitem_Text", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Toctreeviewitem_Text", _resourceCulture);
             }
         }
         
         public static string TrainerClosed {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TrainerClosed", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TrainerClosed", _resourceCulture);
             }
         }
         
         public static string TrainerFilesText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TrainerFilesText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TrainerFilesText", _resourceCulture);
             }
         }
         
         public static string TrainerOpen {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("TrainerOpen", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("TrainerOpen", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbDeleteTempFilesOnShutdown_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbDeleteTempFilesOnShutdown_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbDeleteTempFilesOnShutdown_Content", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbDeleteTempFilesOnShutdown_Content2 {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbDeleteTempFilesOnShutdown_Content2", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbDeleteTempFilesOnShutdown_Content2", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbDeleteTempFilesOnShutdown_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbDeleteTempFilesOnShutdown_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbDeleteTempFilesOnShutdown_ToolTip", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbTopMost_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTopMost_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTopMost_Content", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbTopMost_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTopMost_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTopMost_ToolTip", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbTransparent_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTransparent_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTransparent_Content", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbTransparent_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTransparent_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbTransparent_ToolTip", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbWarnBeforeDeleting_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbWarnBeforeDeleting_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbWarnBeforeDeleting_Content", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_cbWarnBeforeDeleting_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbWarnBeforeDeleting_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_cbWarnBeforeDeleting_ToolTip", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_Label_1_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_Label_1_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_Label_1_Content", _resourceCulture);
             }
         }
         
         public static string Trainerpreftab_Label_2_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Trainerpreftab_Label_2_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Trainerpreftab_Label_2_Content", _resourceCulture);
             }
         }
         
         public static string tviAbout_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tviAbout_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tviAbout_Header", _resourceCulture);
             }
         }
         
         public static string tviInfo_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tviInfo_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tviInfo_Header", _resourceCulture);
             }
         }
         
         public static string tviPreferences_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tviPreferences_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tviPreferences_Header", _resourceCulture);
             }
         }
         
         public static string tviPreferences_ToolTip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tviPreferences_ToolTip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tviPreferences_ToolTip", _resourceCulture);
             }
         }
         
         public static string tviRecent_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tviRecent_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tviRecent_Header", _resourceCulture);
             }
         }
         
         public static string tviTOC_Header {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("tviTOC_Header", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("tviTOC_Header", _resourceCulture);
             }
         }
         
         public static string UnexpectedErrorOccurred {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnexpectedErrorOccurred", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnexpectedErrorOccurred", _resourceCulture);
             }
         }
         
         public static string UnhandledExceptionTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnhandledExceptionTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnhandledExceptionTitle", _resourceCulture);
             }
         }
         
         public static string UnhandledExceptionTitleFormatString {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnhandledExceptionTitleFormatString", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnhandledExceptionTitleFormatString", _resourceCulture);
             }
         }
         
         public static string UnpackName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnpackName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnpackName", _resourceCulture);
             }
         }
         
         public static string UnpackText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnpackText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnpackText", _resourceCulture);
             }
         }
         
         public static string UnpublishCompleteMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnpublishCompleteMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnpublishCompleteMessage", _resourceCulture);
             }
         }
         
         public static string UnsavedChanges {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnsavedChanges", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnsavedChanges", _resourceCulture);
             }
         }
         
         public static string UnsavedChangesTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnsavedChangesTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnsavedChangesTitle", _resourceCulture);
             }
         }
         
         public static string UnsupportedLanguage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UnsupportedLanguage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UnsupportedLanguage", _resourceCulture);
             }
         }
         
         public static string UpdateComplete {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UpdateComplete", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UpdateComplete", _resourceCulture);
             }
         }
         
         public static string UpdateServerNotFound {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("UpdateServerNotFound", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("UpdateServerNotFound", _resourceCulture);
             }
         }
         
         public static string ValidateName {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidateName", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidateName", _resourceCulture);
             }
         }
         
         public static string ValidateText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidateText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidateText", _resourceCulture);
             }
         }
         
         public static string ValidationErrorBlank {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorBlank", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorBlank", _resourceCulture);
             }
         }
         
         public static string ValidationErrorDuration {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorDuration", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorDuration", _resourceCulture);
             }
         }
         
         public static string ValidationErrorDurationMustBePositive {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorDurationMustBePositive", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorDurationMustBePositive", _resourceCulture);
             }
         }
         
         public static string ValidationErrorFileType {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorFileType", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorFileType", _resourceCulture);
             }
         }
         
         public static string ValidationErrorInteger {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorInteger", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorInteger", _resourceCulture);
             }
         }
         
         public static string ValidationErrorInvalidTime {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorInvalidTime", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorInvalidTime", _resourceCulture);
             }
         }
         
         public static string ValidationErrorNotValidFile {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorNotValidFile", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorNotValidFile", _resourceCulture);
             }
         }
         
         public static string ValidationErrorNumber {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorNumber", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorNumber", _resourceCulture);
             }
         }
         
         public static string ValidationErrorPositiveInteger {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorPositiveInteger", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorPositiveInteger", _resourceCulture);
             }
         }
         
         public static string ValidationErrorPositiveNumber {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationErrorPositiveNumber", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationErrorPositiveNumber", _resourceCulture);
             }
         }
         
         public static string ValidationText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationText", _resourceCulture);
             }
         }
         
         public static string ValidationTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("ValidationTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("ValidationTitle", _resourceCulture);
             }
         }
         
         public static string Version_Default {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Version_Default", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Version_Default", _resourceCulture);
             }
         }
         
         public static string VersionError {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VersionError", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VersionError", _resourceCulture);
             }
         }
         
         public static string VideoFileDoesNotExist {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VideoFileDoesNotExist", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VideoFileDoesNotExist", _resourceCulture);
             }
         }
         
         public static string VideoFilesText {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VideoFilesText", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VideoFilesText", _resourceCulture);
             }
         }
         
         public static string VideoFolderDoesNotExist {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VideoFolderDoesNotExist", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VideoFolderDoesNotExist", _resourceCulture);
             }
         }
         
         public static string VolumeControl_muteTooltip_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VolumeControl_muteTooltip_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VolumeControl_muteTooltip_Content", _resourceCulture);
             }
         }
         
         public static string VolumeControl_slider_Tooltip {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VolumeControl_slider_Tooltip", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VolumeControl_slider_Tooltip", _resourceCulture);
             }
         }
         
         public static string VolumeControl_UnmuteTooltip_Content {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VolumeControl_UnmuteTooltip_Content", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VolumeControl_UnmuteTooltip_Content", _resourceCulture);
             }
         }
         
         public static string VS2005Or2008Required {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("VS2005Or2008Required", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("VS2005Or2008Required", _resourceCulture);
             }
         }
         
         public static string WarningCodeExamplePastEndOfVideo {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningCodeExamplePastEndOfVideo", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningCodeExamplePastEndOfVideo", _resourceCulture);
             }
         }
         
         public static string WarningCodeExamplesNotSequential {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningCodeExamplesNotSequential", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningCodeExamplesNotSequential", _resourceCulture);
             }
         }
         
         public static string WarningCodeFolderSeemsWrong {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningCodeFolderSeemsWrong", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningCodeFolderSeemsWrong", _resourceCulture);
             }
         }
         
         public static string WarningCodeFolderTitle {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningCodeFolderTitle", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningCodeFolderTitle", _resourceCulture);
             }
         }
         
         public static string WarningCultureChanged {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningCultureChanged", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningCultureChanged", _resourceCulture);
             }
         }
         
         public static string WarningCultureWillChangeAfterTrainerRestart {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningCultureWillChangeAfterTrainerRestart", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningCultureWillChangeAfterTrainerRestart", _resourceCulture);
             }
         }
         
         public static string WarningHighlightPastEndOfVideo {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningHighlightPastEndOfVideo", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningHighlightPastEndOfVideo", _resourceCulture);
             }
         }
         
         public static string WarningHighlightsNotSequential {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningHighlightsNotSequential", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningHighlightsNotSequential", _resourceCulture);
             }
         }
         
         public static string WarningPublisedFileIsLarge {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningPublisedFileIsLarge", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningPublisedFileIsLarge", _resourceCulture);
             }
         }
         
         public static string WarningTOCItemPastEndOfVideo {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningTOCItemPastEndOfVideo", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningTOCItemPastEndOfVideo", _resourceCulture);
             }
         }
         
         public static string WarningTOCItemsNotSequential {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningTOCItemsNotSequential", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningTOCItemsNotSequential", _resourceCulture);
             }
         }
         
         public static string WarningUnexpectedOffset {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningUnexpectedOffset", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningUnexpectedOffset", _resourceCulture);
             }
         }
         
         public static string WarningWrongAuthoringFound {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningWrongAuthoringFound", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningWrongAuthoringFound", _resourceCulture);
             }
         }
         
         public static string WarningWrongAuthoringFoundMessage {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WarningWrongAuthoringFoundMessage", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WarningWrongAuthoringFoundMessage", _resourceCulture);
             }
         }
         
         public static string WelcomeVideoCouldNotBeFound {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WelcomeVideoCouldNotBeFound", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WelcomeVideoCouldNotBeFound", _resourceCulture);
             }
         }
         
         public static string Window_Title {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("Window_Title", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("Window_Title", _resourceCulture);
             }
         }
         
         public static string WMP10OrLaterRequired {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WMP10OrLaterRequired", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WMP10OrLaterRequired", _resourceCulture);
             }
         }
         
         public static string WPFRequired {
             get {
-                return global::PRIDALIN.Properties.Resources.ResourceManager.GetString("WPFRequired", _resourceCulture);
+                return global::TT.Properties.Resources.ResourceManager.GetString("WPFRequired", _resourceCulture);
             }
         }
         

@@ -1,0 +1,14 @@
+namespace TT.Classes
+{
+    /// <summary>
+    /// The database settings kept in the user profile.
+    /// </summary>
+    public class DatabaseConfiguration
+    {
+        public DBServerType DBServerType { get; set; }
+        public AuthenticationMethod AuthenticationMethod { get; set; }
+        public string DataSource { get; set; }
+        public string SQLUsername { get; set; }
+        public string SQLPassword { get; set; }
+    }
+}
