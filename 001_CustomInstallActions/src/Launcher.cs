@@ -20,6 +20,7 @@ namespace CustomInstallActions
 
         public Launcher()
         {
+            AfterInstall += new InstallEventHandler(Launcher_AfterInstall);
         }
 
         private void Launcher_AfterInstall(object sender, InstallEventArgs e)
