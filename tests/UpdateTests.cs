@@ -55,7 +55,7 @@ namespace TT.Tests
         }
 
         [Fact]
-        public void InstallsEachActionAsItsRulesSay()
+        public async Task InstallsEachActionAsItsRulesSay()
         {
             string app = Path.Combine(root, "app");
             Write(Path.Combine(app, "readme.txt"), "old");
@@ -77,7 +77,7 @@ namespace TT.Tests
             var complete = new ManualResetEvent(false);
             manager.UnpackProgressChanged += (s, e) => Interlocked.Increment(ref progress);
             manager.UpdateComplete += (s, e) => complete.Set();
-            Task.Run(() => manager.GetTheUpdates(cabs)).Wait();
+            await Task.Run(() => manager.GetTheUpdates(cabs));
             Assert.True(complete.WaitOne(30000));
 
             Assert.Equal("new", File.ReadAllText(Path.Combine(app, "readme.txt")));
@@ -90,7 +90,7 @@ namespace TT.Tests
         }
 
         [Fact]
-        public void BootStrapUtilityInstallsTheListedCabinetsAndRemovesTheTemporaryFiles()
+        public async Task BootStrapUtilityInstallsTheListedCabinetsAndRemovesTheTemporaryFiles()
         {
             string app = Path.Combine(root, "app");
             string temp = Path.Combine(root, "temp");
@@ -102,8 +102,8 @@ namespace TT.Tests
                 .Save(Path.Combine(temp, UpdateManager.DIR_XML, UpdateManager.FILE_BOOTSTRAPXML));
 
             Type program = Type.GetType("TT.Program, BootStrapUtility", true);
-            Task.Run(() => program.GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(null, new object[] { new[] { temp } })).Wait();
+            await Task.Run(() => program.GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(null, new object[] { new[] { temp } }));
 
             Assert.Equal("new", File.ReadAllText(Path.Combine(app, "readme.txt")));
             Assert.Equal("guide", File.ReadAllText(Path.Combine(app, "Docs", "guide.txt")));

@@ -10,6 +10,8 @@ namespace TT
         public bool OpenTrainer { get; set; }
     }
 
+    public delegate void NotifyEventHandler(object sender, NotifyEventArgs nea);
+
     class AUManager
     {
         public event NotifyEventHandler NotifyTrainer;
@@ -203,10 +205,10 @@ namespace TT
 
         private void _um_DownloadProgressChanged(object sender, UpdateEventArgs e)
         {
-            if (e.UpdateMode == UpdateMode.Downloading)
+            if (e.UpdateMode == UpdateMode.DownloadStarting)
                 Singleton<ProgressManager>.Instance.ShowMessage(string.Format(Resources.DownloadingFile, e.Filename), true);
 
-            if (e.UpdateMode == UpdateMode.Downloaded)
+            if (e.UpdateMode == UpdateMode.DownloadEnding)
             {
                 if (e.PercentComplete == 100)
                     Singleton<ProgressManager>.Instance.ShowMessage(Resources.DownloadComplete, true);
@@ -219,10 +221,10 @@ namespace TT
 
         private void _um_UnpackProgressChanged(object sender, UpdateEventArgs e)
         {
-            if (e.UpdateMode == UpdateMode.Unpacking)
+            if (e.UpdateMode == UpdateMode.UnpackStarting)
                 Singleton<ProgressManager>.Instance.ShowMessage(string.Format(Resources.InstallingFile, e.Filename), true);
 
-            if (e.UpdateMode == UpdateMode.Unpacked)
+            if (e.UpdateMode == UpdateMode.UnpackEnding)
                 Singleton<ProgressManager>.Instance.ShowMessage(string.Format(Resources.InstallComplete, e.Filename), true);
 
             Singleton<ProgressManager>.Instance.SetPercent(e.PercentComplete);

@@ -35,12 +35,12 @@ namespace TT
         {
             if (VersionDetector.IsVS2005Installed())
             {
-                cbVSVersion.Items.Add(VisualStudioVersion.Visual_Studio_2005);
+                cbVSVersion.Items.Add(VisualStudioVersion.VS2005);
             }
 
             if (VersionDetector.IsVS2008Installed())
             {
-                cbVSVersion.Items.Add(VisualStudioVersion.Visual_Studio_2008);
+                cbVSVersion.Items.Add(VisualStudioVersion.VS2008);
             }
         }
 

@@ -50,14 +50,14 @@ namespace TT
         {
             InitializeComponent();
 
-            _hlMgr = HighlightManager.Instance;
-            spAuthoringControls.DataContext = AuthoringManager.Instance;
-            lbHighlights.DataContext = AuthoringManager.Instance;
+            _hlMgr = Singleton<HighlightManager>.Instance;
+            spAuthoringControls.DataContext = Singleton<AuthoringManager>.Instance;
+            lbHighlights.DataContext = Singleton<AuthoringManager>.Instance;
         }
 
         void LinkLabel_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            StoryBoardManager.Instance.LaunchWebSite(e.Uri.ToString());
+            Singleton<StoryBoardManager>.Instance.LaunchWebSite(e.Uri.ToString());
         }
 
         /// <summary>

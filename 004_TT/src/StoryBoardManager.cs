@@ -656,7 +656,7 @@ namespace TT
             Initiator = TT.Initiator.BG;
             try
             {
-                SetHighlight(cmd.Parameters);
+                SetHighlight((List<Highlight>)cmd.Parameters);
             }
             finally
             {

@@ -17,14 +17,6 @@ using System.Windows.Threading;
 
 namespace TT
 {
-    public enum TrainerWindowState
-    {
-        Normal,
-        FullScreen,
-        Collapsed
-    }
-
-
     public partial class TTMain : Window
     {
         const string WELCOME_VIDEO = @"Videos\{0}\WelcomeToTelerikTrainer.tts";
@@ -865,7 +857,9 @@ namespace TT
 
         public void OnToggleMode(object sender, RoutedEventArgs e)
         {
-
+            EnsureStopped();
+            Singleton<AuthoringManager>.Instance.IsAuthoring = ((ExecutedRoutedEventArgs)e).Command == TTCommands.AuthorMode;
+            CommandManager.InvalidateRequerySuggested();
         }
 
         public void OnPublish(object sender, RoutedEventArgs e)

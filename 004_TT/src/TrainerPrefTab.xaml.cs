@@ -30,7 +30,7 @@ namespace TT
             // load cultures
             var items = new List<string>();
             // The automatic option goes first, ahead of the comma-separated supported cultures.
-            items.Add(Resources.PrefsCultureAutomatic);
+            items.Add(Properties.Resources.PrefsCultureAutomatic);
             var sa = BrowserHelper.AvailableCultures.Split(',');
             foreach (var s in sa)
             {
@@ -39,7 +39,7 @@ namespace TT
 
             cbCulture.ItemsSource = items;
             // An empty selection falls back to the automatic option.
-            if (cbCulture.Text == "") cbCulture.Text = Resources.PrefsCultureAutomatic;
+            if (cbCulture.Text == "") cbCulture.Text = Properties.Resources.PrefsCultureAutomatic;
         }
     }
 }

@@ -41,7 +41,7 @@ namespace TT
             tabUpdates.LoadTab(this);
             // The database tab is loaded once here, and this call passes its loader along so it
             // can run again if a refresh is in progress.
-            DatabaseManager.Instance.CheckIfRefreshIsOccurring(new LoadTabDelegate(tabDB.LoadTab));
+            Singleton<DatabaseManager>.Instance.CheckIfRefreshIsOccurring(new LoadTabDelegate(tabDB.LoadTab));
         }
 
         #region Commands
@@ -75,6 +75,7 @@ namespace TT
                 CultureChanged();
             }
 
+            Singleton<UserProfileManager>.Instance.SaveProfile();
             DialogResult = true;
         }
 
@@ -137,7 +138,7 @@ namespace TT
         /// </summary>
         private void CopyProfileData()
         {
-            _profile = UserProfileManager.Instance.Profile;
+            _profile = Singleton<UserProfileManager>.Instance.Profile;
 
             //Create new copy of the userprofile
             _originalProfile = new UserProfile();

@@ -5,7 +5,7 @@ namespace TT
     /// </summary>
     public enum ProgrammingLanguage { CS, VB }
 
-    public enum TrainerWindowState { Normal, Full, Collapsed }
+    public enum TrainerWindowState { Normal, FullScreen, Collapsed }
     public enum TimeMode { Elapsed, ElapsedSeconds, Remaining, RemainingSeconds }
 
     public enum VisualStudioVersion { VS2005, VS2008 }
