@@ -120,7 +120,9 @@ namespace TT
                 baseFolder = FileUtils.GetTempDir(TEMP_PREFIX);
                 try
                 {
-                    new DeCABer() { CABFullFileName = fileName }.DeCABWhole((BackgroundWorker)sender, e, baseFolder, true);
+                    DeCABer decompressor = Singleton<CABManager>.Instance.Decompressor;
+                    decompressor.CABFullFileName = fileName;
+                    decompressor.DeCABWhole((BackgroundWorker)sender, e, baseFolder, true);
                 }
                 catch (Exception ex)
                 {
@@ -181,7 +183,7 @@ namespace TT
             Singleton<CodeManager>.Instance.Load(Root.Element("codeexamples"));
 
             pm.ChangeMessage(Resources.ProgressExtractingVideo);
-            string video = (string)Root.Element("header").Element("video");
+            string video = _header.Video;
             if (!string.IsNullOrEmpty(video))
             {
                 string videoFileName = Path.Combine(BaseFolder, video);
@@ -226,6 +228,7 @@ namespace TT
             _header.Languages = (string)header.Element("languages");
             _header.VSVersions = (string)header.Element("vsversions");
             _header.Components = (string)header.Element("components");
+            _header.Video = (string)header.Element("video");
             double seconds;
             double.TryParse((string)header.Element("duration"), out seconds);
             _header.Duration.Value = TimeSpan.FromSeconds(seconds);
@@ -251,6 +254,7 @@ namespace TT
                 header.SetElementValue("languages", _header.Languages);
                 header.SetElementValue("vsversions", _header.VSVersions);
                 header.SetElementValue("components", _header.Components);
+                header.SetElementValue("video", _header.Video);
             }
             _info.Update();
         }
@@ -298,7 +302,7 @@ namespace TT
             BaseFolder = null;
             _manifestFileName = null;
             _header.Title = _header.Description = _header.Author = _header.Company = _header.Email = null;
-            _header.Date = _header.Version = _header.Languages = _header.VSVersions = _header.Components = null;
+            _header.Date = _header.Version = _header.Languages = _header.VSVersions = _header.Components = _header.Video = null;
             _header.Duration.Value = TimeSpan.Zero;
             _info.Update();
         }

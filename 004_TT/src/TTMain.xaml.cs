@@ -588,7 +588,6 @@ namespace TT
         {
             _IsBootStrap = false;
             _aum = Singleton<AUManager>.Instance;
-            _aum.NotifyTrainer += new NotifyEventHandler(_aum_NotifyTrainer);
             // Playback is paused while the update check runs.
             _sbm.Pause();
             _aum.StartUpdateCheck();
@@ -962,7 +961,8 @@ namespace TT
             if (nea.OpenTrainer == true)
             {
                 Singleton<ProgressManager>.Instance.HideMessage();
-                SetWaitTime();
+                // The timer must be made on the UI thread, whose message loop makes it tick.
+                this.Dispatcher.Invoke(new Action(SetWaitTime));
                 return;
             }
 

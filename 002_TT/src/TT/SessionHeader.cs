@@ -19,6 +19,11 @@ namespace TT
         public string VSVersions { get; set; }
         public string Components { get; set; }
 
+        /// <summary>
+        /// The video file, relative to the session folder.
+        /// </summary>
+        public string Video { get; set; }
+
         private DependencyPropertyHelper<TimeSpan> _Duration;
         /// <summary>
         /// The length of the session's video; created on first use so that bindings made to it
