@@ -79,7 +79,10 @@ namespace TT
         public void SetContent(List<Highlight> items)
         {
             _current = items == null ? null : _commands.FirstOrDefault(c => c.Parameters == items);
-            _lbHighlights.Dispatcher.Invoke(new Action(() => _lbHighlights.ItemsSource = items));
+            if (_lbHighlights != null)
+            {
+                _lbHighlights.Dispatcher.Invoke(new Action(() => _lbHighlights.ItemsSource = items));
+            }
         }
 
         /// <summary>

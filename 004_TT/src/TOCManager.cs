@@ -142,11 +142,12 @@ namespace TT
         }
 
         /// <summary>
-        /// The editing attribute switches the item's template to a text box.
+        /// The editing attribute switches the item's template to a text box; items are edited in
+        /// authoring mode only.
         /// </summary>
         public void EditTOCItem(XElement node)
         {
-            if (node != null)
+            if (node != null && Singleton<AuthoringManager>.Instance.IsAuthoring)
             {
                 _editingNode = node;
                 node.SetAttributeValue("editing", "true");
