@@ -63,6 +63,20 @@ namespace TT.Tests
             Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(dest, "Code", "Empty")));
         }
 
+        /// <summary>
+        /// data/window.cab holds one file in two MSZIP blocks, the second of which refers back
+        /// into the first, as cabinets from other tools may.
+        /// </summary>
+        [Fact]
+        public void UnpacksMsZipBlocksThatReferToTheBlockBefore()
+        {
+            string dest = Path.Combine(root, "window");
+            var decaber = new DeCABer() { CABFullFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "window.cab") };
+            Run((w, e) => decaber.DeCABWhole(w, e, dest, true));
+            string expected = string.Concat(Enumerable.Range(0, 2000).Select(i => $"Line {i % 500}: the quick brown fox jumps over the lazy dog\n")).Substring(0, 50000);
+            Assert.Equal(expected, File.ReadAllText(Path.Combine(dest, "lesson.txt")));
+        }
+
         [Fact]
         public void ReportsAMissingSourceAndAnUnwritableCabinet()
         {
