@@ -423,11 +423,7 @@ namespace TT
         public bool UpdateCodeCommand(XElement el)
         {
             BuildCommands();
-            Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
-            if (Singleton<AuthoringManager>.Instance.IsAuthoring)
-            {
-                Singleton<TimelineManager>.Instance.LoadElements();
-            }
+            CommandUtils.Reschedule();
             SelectStartpoint(_commands.FirstOrDefault(c => c.Node == el));
             return true;
         }
@@ -438,13 +434,7 @@ namespace TT
         /// </summary>
         public void SetCodeItemOffset(XElement node, double seconds)
         {
-            TTSourceCommand command = _commands.FirstOrDefault(c => c.Node == node);
-            if (command != null)
-            {
-                command.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds));
-                _commands = _commands.OrderBy(c => c.KeyTime.TimeSpan).ToList();
-                Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
-            }
+            CommandUtils.SetOffset(_commands, node, seconds);
         }
 
         /// <summary>
@@ -467,16 +457,7 @@ namespace TT
             int index = _commands.FindIndex(c => c.Node == CurrentElement) + step;
             if (index >= 0 && index < _commands.Count)
             {
-                StoryBoardManager sbm = Singleton<StoryBoardManager>.Instance;
-                sbm.Initiator = Initiator.TOC;
-                try
-                {
-                    sbm.CurrentOffset = _commands[index].KeyTime.TimeSpan.TotalSeconds;
-                }
-                finally
-                {
-                    sbm.Initiator = Initiator.User;
-                }
+                CommandUtils.Seek(_commands[index]);
                 Singleton<TOCManager>.Instance.CurrentOffset = _commands[index].KeyTime.TimeSpan.TotalSeconds;
             }
         }

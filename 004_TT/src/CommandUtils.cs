@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Media.Animation;
+using System.Xml.Linq;
 
 namespace TT
 {
@@ -19,6 +22,53 @@ namespace TT
             IEnumerable<T> filteredCommands = commands.Where((cmd) => { return cmd.KeyTime.TimeSpan.TotalSeconds <= offset; });
             T lastCommand = filteredCommands.LastOrDefault();
             return lastCommand;
+        }
+
+        /// <summary>
+        /// Plays from the command's time, as picking an item in the table of contents does.
+        /// </summary>
+        public static void Seek(TTCommand command)
+        {
+            StoryBoardManager sbm = Singleton<StoryBoardManager>.Instance;
+            sbm.Initiator = Initiator.TOC;
+            try
+            {
+                sbm.CurrentOffset = command.KeyTime.TimeSpan.TotalSeconds;
+            }
+            finally
+            {
+                sbm.Initiator = Initiator.User;
+            }
+        }
+
+        /// <summary>
+        /// Moves the command of a manifest element to an offset in seconds (the command writes it
+        /// into the element), keeps the list in time order and reschedules playback.
+        /// </summary>
+        public static void SetOffset<T>(List<T> commands, XElement node, double seconds) where T : TTCommand
+        {
+            T command = commands.FirstOrDefault(c => c.Node == node);
+            if (command != null)
+            {
+                command.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds));
+                List<T> ordered = commands.OrderBy(c => c.KeyTime.TimeSpan).ToList();
+                commands.Clear();
+                commands.AddRange(ordered);
+                Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
+            }
+        }
+
+        /// <summary>
+        /// After items were added or removed: playback and, in authoring mode, the timeline are
+        /// scheduled anew from the managers' commands.
+        /// </summary>
+        public static void Reschedule()
+        {
+            Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
+            if (Singleton<AuthoringManager>.Instance.IsAuthoring)
+            {
+                Singleton<TimelineManager>.Instance.LoadElements();
+            }
         }
     }
 }

@@ -168,7 +168,7 @@ namespace TT
             {
                 _current.Node.Remove();
                 BuildCommands();
-                UpdateSchedule();
+                CommandUtils.Reschedule();
                 SetContent(null);
             }
             else
@@ -226,7 +226,7 @@ namespace TT
             }
             IsEditing = IsNewHL = false;
             BuildCommands();
-            UpdateSchedule();
+            CommandUtils.Reschedule();
             SetHighlightForTimeOffset(NodeHelper.OffsetFromElement(added.Node));
         }
 
@@ -236,13 +236,7 @@ namespace TT
         /// </summary>
         public void SetHLItemOffset(XElement node, double seconds)
         {
-            TTHighlightCommand command = _commands.FirstOrDefault(c => c.Node == node);
-            if (command != null)
-            {
-                command.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds));
-                _commands = _commands.OrderBy(c => c.KeyTime.TimeSpan).ToList();
-                Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
-            }
+            CommandUtils.SetOffset(_commands, node, seconds);
         }
 
         #endregion
@@ -280,30 +274,12 @@ namespace TT
             return (string)node.Element("item") ?? string.Empty;
         }
 
-        private void UpdateSchedule()
-        {
-            Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
-            if (Singleton<AuthoringManager>.Instance.IsAuthoring)
-            {
-                Singleton<TimelineManager>.Instance.LoadElements();
-            }
-        }
-
         /// <summary>
         /// Plays from the highlight's offset and shows it.
         /// </summary>
         private void Seek(TTHighlightCommand command)
         {
-            StoryBoardManager sbm = Singleton<StoryBoardManager>.Instance;
-            sbm.Initiator = Initiator.TOC;
-            try
-            {
-                sbm.CurrentOffset = command.KeyTime.TimeSpan.TotalSeconds;
-            }
-            finally
-            {
-                sbm.Initiator = Initiator.User;
-            }
+            CommandUtils.Seek(command);
             Singleton<TOCManager>.Instance.CurrentOffset = command.KeyTime.TimeSpan.TotalSeconds;
             SetContent((List<Highlight>)command.Parameters);
         }

@@ -175,11 +175,7 @@ namespace TT
         public void UpdateTOC(XElement current)
         {
             BuildCommands();
-            Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
-            if (Singleton<AuthoringManager>.Instance.IsAuthoring)
-            {
-                Singleton<TimelineManager>.Instance.LoadElements();
-            }
+            CommandUtils.Reschedule();
             ShowNoContent();
             if (current != null)
             {
@@ -192,13 +188,7 @@ namespace TT
         /// </summary>
         public void SetTOCItemOffset(XElement node, double seconds)
         {
-            TTTOCCommand command = _commands.FirstOrDefault(c => c.Node == node);
-            if (command != null)
-            {
-                command.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds));
-                _commands = _commands.OrderBy(c => c.KeyTime.TimeSpan).ToList();
-                Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
-            }
+            CommandUtils.SetOffset(_commands, node, seconds);
         }
 
         #endregion
@@ -245,21 +235,7 @@ namespace TT
         private void SelectAndSeek(TTTOCCommand command)
         {
             Select(command);
-            Seek(command);
-        }
-
-        private static void Seek(TTTOCCommand command)
-        {
-            StoryBoardManager sbm = Singleton<StoryBoardManager>.Instance;
-            sbm.Initiator = Initiator.TOC;
-            try
-            {
-                sbm.CurrentOffset = command.KeyTime.TimeSpan.TotalSeconds;
-            }
-            finally
-            {
-                sbm.Initiator = Initiator.User;
-            }
+            CommandUtils.Seek(command);
         }
 
         /// <summary>
@@ -272,7 +248,7 @@ namespace TT
                 TTTOCCommand command = _commands.FirstOrDefault(c => c.Node == e.NewValue);
                 if (command != null)
                 {
-                    Seek(command);
+                    CommandUtils.Seek(command);
                 }
             }
         }
