@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -9,13 +10,23 @@ namespace TT
     /// <summary>
     /// Installs the bootstrap components after TT has closed. UpdateServiceManager starts it from
     /// TempPath\BootStrap with TempPath as its argument; TempPath\XmlFiles\BootStrap.xml lists the
-    /// components and their cabinets wait in TempPath\Download.
+    /// components and their cabinets wait in TempPath\Download. It waits until TT has exited, since
+    /// the files TT holds cannot be replaced before, and then replaces the client list as
+    /// AUManager does after other installs.
     /// </summary>
     static class Program
     {
+        const string PROCESS_TRAINER = "TT";
+
         static void Main(string[] args)
         {
-            string tempPath = args[0];
+            // The path comes unquoted, so a space in it splits it into several arguments.
+            string tempPath = string.Join(" ", args);
+            foreach (Process trainer in Process.GetProcessesByName(PROCESS_TRAINER))
+            {
+                trainer.WaitForExit();
+            }
+
             List<XElement> components = XElement.Load(Path.Combine(tempPath, Path.Combine(UpdateManager.DIR_XML, UpdateManager.FILE_BOOTSTRAPXML))).Elements("Component").ToList();
             if (components.Count == 0)
             {
@@ -37,6 +48,7 @@ namespace TT
             manager.UpdateComplete += (sender, e) => done.Set();
             manager.GetTheUpdates(cabs);
             done.WaitOne();
+            manager.ReplaceClientList();
 
             manager.TempPath = tempPath;
             manager.DeleteTempFiles();

@@ -41,7 +41,7 @@ namespace TT.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(source, files[i])));
                 File.WriteAllText(Path.Combine(source, files[i]), files[i + 1]);
             }
-            string cab = Path.Combine(root, "temp", UpdateManager.DIR_DOWNLOAD, name);
+            string cab = Path.Combine(root, "up date", UpdateManager.DIR_DOWNLOAD, name);
             Directory.CreateDirectory(Path.GetDirectoryName(cab));
             var caber = new CABer() { SourceRootPath = source };
             CabTests.Run((w, e) => caber.CAB(w, e, cab, false));
@@ -86,14 +86,17 @@ namespace TT.Tests
             Assert.Equal("user data", File.ReadAllText(Path.Combine(app, "Db1", "Data.mdf")));
             Assert.Equal("shipped", File.ReadAllText(Path.Combine(app, "Db2", "Fresh.mdf")));
             Assert.True(progress > 0);
-            Assert.Empty(Directory.GetFiles(Path.Combine(root, "temp", UpdateManager.DIR_DOWNLOAD)));
+            Assert.Empty(Directory.GetFiles(Path.Combine(root, "up date", UpdateManager.DIR_DOWNLOAD)));
         }
 
         [Fact]
-        public async Task BootStrapUtilityInstallsTheListedCabinetsAndRemovesTheTemporaryFiles()
+        public async Task BootStrapUtilityInstallsTheListedCabinetsReplacesTheClientListAndRemovesTheTemporaryFiles()
         {
             string app = Path.Combine(root, "app");
-            string temp = Path.Combine(root, "temp");
+            string temp = Path.Combine(root, "up date");
+            string clientList = Path.Combine(UserProfileManager.TTPrefsFolder, UpdateManager.DIR_TEMP, UpdateManager.FILE_CLIENTLIST);
+            Directory.CreateDirectory(Path.GetDirectoryName(clientList));
+            new FileManager().NewClientList(new List<ClientComponent>() { new ClientComponent() { Name = "Core", VersionNo = "1.0.0.1" } }, clientList);
             Cab("Core.cab", "readme.txt", "new", "Docs/guide.txt", "guide");
             Directory.CreateDirectory(Path.Combine(temp, UpdateManager.DIR_XML));
             new XElement("Components", new XElement("Component",
@@ -103,12 +106,14 @@ namespace TT.Tests
 
             Type program = Type.GetType("TT.Program, BootStrapUtility", true);
             await Task.Run(() => program.GetMethod("Main", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(null, new object[] { new[] { temp } }));
+                .Invoke(null, new object[] { temp.Split(' ') }));
 
             Assert.Equal("new", File.ReadAllText(Path.Combine(app, "readme.txt")));
             Assert.Equal("guide", File.ReadAllText(Path.Combine(app, "Docs", "guide.txt")));
             Assert.False(Directory.Exists(Path.Combine(temp, UpdateManager.DIR_DOWNLOAD)));
             Assert.False(Directory.Exists(Path.Combine(temp, UpdateManager.DIR_XML)));
+            Assert.Equal("1.0.0.1", Assert.Single(new FileManager().CreateFileList(Path.Combine(UserProfileManager.TTPrefsFolder, UpdateManager.FILE_CLIENTLIST))).VersionNo);
+            Assert.False(File.Exists(clientList));
         }
 
         [Fact]
