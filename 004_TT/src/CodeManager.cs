@@ -157,7 +157,8 @@ namespace TT
 
         /// <summary>
         /// Opens the current start point in Visual Studio. Components the session needs and this
-        /// machine lacks are offered for download first; the launch then follows the download.
+        /// machine lacks are downloaded first, after asking when the profile says to prompt; the
+        /// launch then follows the download.
         /// </summary>
         public void LaunchSolution()
         {
@@ -171,12 +172,17 @@ namespace TT
             string components = Singleton<SessionManager>.Instance.Header.Components ?? string.Empty;
             List<ClientComponent> missing = Singleton<UpdateServiceManager>.Instance.VerifyComponentDownloaded(
                 components.Split(',').Select(c => c.Trim()).Where(c => c.Length > 0).ToList());
-            if (missing.Count > 0 && profile.PromptForDownloads)
+            if (missing.Count > 0)
             {
-                MessageDialog dialog = new MessageDialog(Resources.TitleDownloadRequired, Resources.DisplayComponentsNeeded,
-                    Resources.DownloadComponentQuestion, Resources.CheckboxDownloadPrompt, missing) { Owner = Application.Current.MainWindow };
-                bool download = dialog.ShowDialog() == true;
-                profile.PromptForDownloads = dialog.cb.IsChecked != true;
+                // Without the prompt the components are downloaded without asking.
+                bool download = true;
+                if (profile.PromptForDownloads)
+                {
+                    MessageDialog dialog = new MessageDialog(Resources.TitleDownloadRequired, Resources.DisplayComponentsNeeded,
+                        Resources.DownloadComponentQuestion, Resources.CheckboxDownloadPrompt, missing) { Owner = Application.Current.MainWindow };
+                    download = dialog.ShowDialog() == true;
+                    profile.PromptForDownloads = dialog.cb.IsChecked != true;
+                }
                 if (download)
                 {
                     _pendingStartpoint = startPoint;

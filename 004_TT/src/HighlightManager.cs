@@ -140,7 +140,7 @@ namespace TT
                 items = new List<Highlight>();
                 _current = new TTHighlightCommand()
                 {
-                    Node = new XElement("highlight", new XAttribute("offset", offset)),
+                    Node = new XElement("highlight", new XAttribute("offset", offset.ToString())),
                     KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(offset)),
                     Parameters = items
                 };

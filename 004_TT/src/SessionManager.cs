@@ -250,7 +250,7 @@ namespace TT
                 header.SetElementValue("email", _header.Email);
                 header.SetElementValue("date", _header.Date);
                 header.SetElementValue("version", _header.Version);
-                header.SetElementValue("duration", _header.Duration.Value.TotalSeconds);
+                header.SetElementValue("duration", _header.Duration.Value.TotalSeconds.ToString());
                 header.SetElementValue("languages", _header.Languages);
                 header.SetElementValue("vsversions", _header.VSVersions);
                 header.SetElementValue("components", _header.Components);

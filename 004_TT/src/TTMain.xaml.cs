@@ -348,7 +348,8 @@ namespace TT
 
         void EnsureStopped()
         {
-            if (_sbm.IsPlaying)
+            // A paused player is stopped too, so that the next session starts from the beginning.
+            if (_sbm.IsPlaying || _sbm.IsPaused)
             {
                 _sbm.Stop();
             }

@@ -113,13 +113,13 @@ namespace TT
         }
 
         /// <summary>
-        /// Enabled only when a following sibling exists, so the cast in the handler has a node to
-        /// work with.
+        /// Enabled only when a node is selected and a following sibling exists, so the cast in the
+        /// handler has a node to work with.
         /// </summary>
         private void MoveDownTOC_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = (_tocMgr != null) && !_tocMgr.IsEditing && 
-                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode).NextNode != null;
+                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode)?.NextNode != null;
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace TT
         private void MoveUpTOC_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = (_tocMgr != null) && !_tocMgr.IsEditing &&
-                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode).PreviousNode != null;
+                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode)?.PreviousNode != null;
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace TT
         private void IndentTOC_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = (_tocMgr != null) && !_tocMgr.IsEditing &&
-                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode).PreviousNode != null;
+                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode)?.PreviousNode != null;
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace TT
         private void UnindentTOC_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = ((_tocMgr != null) && !_tocMgr.IsEditing &&
-                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode).Parent.Name == "tocitem");
+                           ((XElement)e.Parameter ?? _tocMgr.SelectedTOCNode)?.Parent.Name == "tocitem");
         }
 
         private void CancelTOC_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -399,11 +399,15 @@ namespace TT
         }
 
         /// <summary>
-        /// Marked handled so the click does not bubble to the tree; a click opens the selected node
-        /// for editing unless an edit is already open.
+        /// Outside authoring mode the click reaches the tree, which selects the item and so seeks
+        /// to it. In authoring mode it is marked handled so it does not bubble to the tree; a click
+        /// opens the selected node for editing unless an edit is already open.
         /// </summary>
         private void Bd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            if (!Singleton<AuthoringManager>.Instance.IsAuthoring)
+                return;
+
             e.Handled = true;
 
             if (!_tocMgr.IsEditing)
