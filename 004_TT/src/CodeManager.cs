@@ -409,7 +409,7 @@ namespace TT
         #region Authoring
 
         /// <summary>
-        /// Puts a code example made in the editor into the manifest.
+        /// Puts a code example made in the editor into the manifest, in the order of the offsets.
         /// </summary>
         public bool SaveNewCode(XElement el)
         {
@@ -418,6 +418,7 @@ namespace TT
                 return false;
             }
             _root.Add(el);
+            CommandUtils.PlaceInTimeOrder(el);
             IsNewCode = false;
             return UpdateCodeCommand(el);
         }

@@ -43,7 +43,8 @@ namespace TT
 
         /// <summary>
         /// Moves the command of a manifest element to an offset in seconds (the command writes it
-        /// into the element), keeps the list in time order and reschedules playback.
+        /// into the element), keeps the list and the manifest in time order and reschedules
+        /// playback.
         /// </summary>
         public static void SetOffset<T>(List<T> commands, XElement node, double seconds) where T : TTCommand
         {
@@ -51,10 +52,31 @@ namespace TT
             if (command != null)
             {
                 command.KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(seconds));
+                PlaceInTimeOrder(node);
                 List<T> ordered = commands.OrderBy(c => c.KeyTime.TimeSpan).ToList();
                 commands.Clear();
                 commands.AddRange(ordered);
                 Singleton<StoryBoardManager>.Instance.ConfigureFrameManager();
+            }
+        }
+
+        /// <summary>
+        /// Moves a manifest element among its parent's elements of its name to the place its offset
+        /// gives it: after those at or before it, as the session's validation expects.
+        /// </summary>
+        public static void PlaceInTimeOrder(XElement node)
+        {
+            XElement parent = node.Parent;
+            double offset = NodeHelper.OffsetFromElement(node);
+            node.Remove();
+            XElement after = parent.Elements(node.Name).LastOrDefault(e => NodeHelper.OffsetFromElement(e) <= offset);
+            if (after != null)
+            {
+                after.AddAfterSelf(node);
+            }
+            else
+            {
+                parent.AddFirst(node);
             }
         }
 

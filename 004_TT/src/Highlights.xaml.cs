@@ -151,6 +151,11 @@ namespace TT
                 _originalURL = _activeTextBox.Text;
 
                 ClosePopup();
+
+                // Outside an edit the link goes into the manifest at once; during one, Save
+                // writes it with the text.
+                if (!_hlMgr.IsEditing)
+                    _hlMgr.SaveHighlights();
             }
         }
 

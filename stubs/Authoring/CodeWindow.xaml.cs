@@ -56,6 +56,9 @@ namespace Authoring
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            // Enter presses this default button without moving the focus, so the text box being
+            // typed in is committed by taking the focus from it.
+            ((UIElement)sender).Focus();
             if (_copy.Elements("startpoint").Any(s => string.IsNullOrEmpty((string)s.Attribute("folder")) ||
                 string.IsNullOrEmpty((string)s.Attribute("solution")) || string.IsNullOrEmpty((string)s.Attribute("file"))))
             {

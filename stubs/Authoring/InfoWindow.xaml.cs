@@ -54,6 +54,9 @@ namespace Authoring
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            // Enter presses this default button without moving the focus, so the text box being
+            // typed in is committed by taking the focus from it.
+            ((UIElement)sender).Focus();
             SessionHeader header = _sessionManager.Header;
             header.Title = _copy.Title;
             header.Description = _copy.Description;

@@ -13,8 +13,9 @@ namespace Authoring
 {
     /// <summary>
     /// Blocks stand Scale * ZoomLevel pixels apart per second, in one row per kind, shifted by
-    /// Translate. A block raises BlockElementClicked when pressed and BlockElementDropped, with its
-    /// new Offset, when let go after a drag.
+    /// Translate; TT.exe places the playback slider below the rows. A block raises
+    /// BlockElementClicked when pressed and BlockElementDropped, with its new Offset, when let go
+    /// after a drag.
     /// </summary>
     public class TimelineControl : UserControl, ITimelineControl
     {
@@ -24,7 +25,7 @@ namespace Authoring
         public static readonly DependencyProperty ScaleProperty = DependencyProperty.Register("Scale", typeof(double), typeof(TimelineControl), new PropertyMetadata(10D));
         public static readonly DependencyProperty ZoomLevelProperty = DependencyProperty.Register("ZoomLevel", typeof(double), typeof(TimelineControl), new PropertyMetadata(1D));
 
-        private readonly Canvas _canvas = new Canvas() { Height = 66, ClipToBounds = true };
+        private readonly Canvas _canvas = new Canvas() { Height = 66 };
         private readonly TranslateTransform _shift = new TranslateTransform();
         private BlockElement _dragged;
         private Point _dragStart;
@@ -37,7 +38,8 @@ namespace Authoring
         {
             _canvas.RenderTransform = _shift;
             _canvas.Background = Brushes.Transparent;
-            Content = _canvas;
+            // The border clips the visible window; only the blocks' canvas is shifted.
+            Content = new Border() { ClipToBounds = true, Child = _canvas };
             VerticalAlignment = VerticalAlignment.Top;
         }
 
@@ -128,6 +130,9 @@ namespace Authoring
             Background = Brushes.SteelBlue;
             Cursor = Cursors.SizeWE;
             SetBinding(ToolTipProperty, new System.Windows.Data.Binding("Value") { Source = _blockToolTip.ToolTip });
+            // An offset of 0 equals the property's default and raises no change, so the block is
+            // placed and its tooltip's offset set here.
+            OnOffsetChanged();
         }
 
         public double PixelsPerSecond { get; set; }
