@@ -215,15 +215,8 @@ namespace TT
         {
             TTHighlightCommand added = _current;
             WriteItems(added);
-            XElement after = _root.Elements("highlight").LastOrDefault(h => NodeHelper.OffsetFromElement(h) <= NodeHelper.OffsetFromElement(added.Node));
-            if (after != null)
-            {
-                after.AddAfterSelf(added.Node);
-            }
-            else
-            {
-                _root.AddFirst(added.Node);
-            }
+            _root.Add(added.Node);
+            CommandUtils.PlaceInTimeOrder(added.Node);
             IsEditing = IsNewHL = false;
             BuildCommands();
             CommandUtils.Reschedule();
