@@ -62,14 +62,19 @@ namespace TT
 
         /// <summary>
         /// Moves a manifest element among its parent's elements of its name to the place its offset
-        /// gives it: after those at or before it, as the session's validation expects.
+        /// gives it: after those at or before it, as the session's validation expects. An element
+        /// already in its place stays, so that the views bound to it keep their selection.
         /// </summary>
         public static void PlaceInTimeOrder(XElement node)
         {
             XElement parent = node.Parent;
             double offset = NodeHelper.OffsetFromElement(node);
+            XElement after = parent.Elements(node.Name).LastOrDefault(e => e != node && NodeHelper.OffsetFromElement(e) <= offset);
+            if (after == node.ElementsBeforeSelf(node.Name).LastOrDefault())
+            {
+                return;
+            }
             node.Remove();
-            XElement after = parent.Elements(node.Name).LastOrDefault(e => NodeHelper.OffsetFromElement(e) <= offset);
             if (after != null)
             {
                 after.AddAfterSelf(node);
