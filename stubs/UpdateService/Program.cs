@@ -32,6 +32,7 @@ namespace TT
 
         /// <summary>
         /// The list is read again on every call, so the folder can be changed while the service runs.
+        /// Each component's versions come newest first: TT installs and records Versions[0].
         /// </summary>
         public TrainerComponent[] CheckForUpdates()
         {
@@ -46,7 +47,7 @@ namespace TT
                 {
                     VersionNo = (string)v.Attribute("VersionNo"),
                     FileName = (string)v.Attribute("FileName")
-                }).ToArray()
+                }).OrderByDescending(v => new Version(v.VersionNo)).ToArray()
             }).ToArray();
         }
 
