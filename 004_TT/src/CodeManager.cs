@@ -418,17 +418,20 @@ namespace TT
                 return false;
             }
             _root.Add(el);
-            CommandUtils.PlaceInTimeOrder(el);
             IsNewCode = false;
             return UpdateCodeCommand(el);
         }
 
         /// <summary>
-        /// After a code example was changed in the editor: the commands and the playback schedule
-        /// are made anew, and el becomes current.
+        /// After a code example was added or changed in the editor: el is placed by its offset, the
+        /// commands and the playback schedule are made anew, and el becomes current.
         /// </summary>
         public bool UpdateCodeCommand(XElement el)
         {
+            if (el != null)
+            {
+                CommandUtils.PlaceInTimeOrder(el);
+            }
             BuildCommands();
             CommandUtils.Reschedule();
             SelectStartpoint(_commands.FirstOrDefault(c => c.Node == el));

@@ -75,9 +75,14 @@ namespace TT
 
         /// <summary>
         /// Shows these highlights in the list; the command they belong to becomes the current one.
+        /// While a highlight is being edited, the list and the current one stay.
         /// </summary>
         public void SetContent(List<Highlight> items)
         {
+            if (IsEditing)
+            {
+                return;
+            }
             _current = items == null ? null : _commands.FirstOrDefault(c => c.Parameters == items);
             if (_lbHighlights != null)
             {
@@ -179,22 +184,18 @@ namespace TT
         }
 
         /// <summary>
-        /// Drops the changes: the lines are read again from the manifest.
+        /// Drops the changes: the lines are read again from the manifest, and the highlight in
+        /// effect is shown.
         /// </summary>
         public void CancelEditing()
         {
             IsEditing = false;
-            if (IsNewHL)
-            {
-                IsNewHL = false;
-                SetContent(null);
-                return;
-            }
-            if (_current != null)
+            if (!IsNewHL && _current != null)
             {
                 _current.Parameters = ReadItems(_current.Node);
-                SetContent((List<Highlight>)_current.Parameters);
             }
+            IsNewHL = false;
+            ShowHighlightInEffect();
         }
 
         public void SaveHighlights()
@@ -204,6 +205,7 @@ namespace TT
             {
                 WriteItems(_current);
                 _current.Title = Title(_current.Node);
+                ShowHighlightInEffect();
                 ReBind();
             }
         }
@@ -220,7 +222,7 @@ namespace TT
             IsEditing = IsNewHL = false;
             BuildCommands();
             CommandUtils.Reschedule();
-            SetHighlightForTimeOffset(NodeHelper.OffsetFromElement(added.Node));
+            ShowHighlightInEffect();
         }
 
         /// <summary>
@@ -265,6 +267,14 @@ namespace TT
         private static string Title(XElement node)
         {
             return (string)node.Element("item") ?? string.Empty;
+        }
+
+        /// <summary>
+        /// After an edit: the highlights in effect at the playback position.
+        /// </summary>
+        private void ShowHighlightInEffect()
+        {
+            SetHighlightForTimeOffset(Singleton<StoryBoardManager>.Instance.CurrentOffset);
         }
 
         /// <summary>

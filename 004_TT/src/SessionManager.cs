@@ -264,12 +264,18 @@ namespace TT
             return IsSessionLoaded && Root.ToString() != _savedManifest;
         }
 
+        /// <summary>
+        /// Writes the manifest without the editing mark of a TOC item being edited; the open edit
+        /// keeps it in memory.
+        /// </summary>
         public void Save()
         {
             if (IsSessionLoaded && !IsCompressed)
             {
-                Root.Save(_manifestFileName);
-                _savedManifest = Root.ToString();
+                XElement manifest = new XElement(Root);
+                manifest.Descendants("tocitem").Attributes("editing").Remove();
+                manifest.Save(_manifestFileName);
+                _savedManifest = manifest.ToString();
             }
         }
 

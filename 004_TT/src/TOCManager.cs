@@ -113,7 +113,7 @@ namespace TT
 
         /// <summary>
         /// Adds an untitled item at the playback position after the selected one, or at the end,
-        /// and opens it for editing.
+        /// placed among its siblings by that offset, and opens it for editing.
         /// </summary>
         public void AddItemAfterSelectedItem()
         {
@@ -131,6 +131,7 @@ namespace TT
             {
                 _tocNode.Add(item);
             }
+            CommandUtils.PlaceInTimeOrder(item);
             UpdateTOC(item);
             EditTOCItem(item);
         }

@@ -401,7 +401,7 @@ namespace TT
         /// <summary>
         /// Outside authoring mode the click reaches the tree, which selects the item and so seeks
         /// to it. In authoring mode it is marked handled so it does not bubble to the tree; a click
-        /// opens the selected node for editing unless an edit is already open.
+        /// opens the clicked node for editing unless an edit is already open.
         /// </summary>
         private void Bd_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -411,7 +411,7 @@ namespace TT
             e.Handled = true;
 
             if (!_tocMgr.IsEditing)
-                _tocMgr.EditTOCItem(_tocMgr.SelectedTOCNode);
+                _tocMgr.EditTOCItem(((FrameworkElement)sender).DataContext as XElement);
         }
 
         private void tbTOCItem_Initialized(object sender, EventArgs e)
