@@ -5,7 +5,8 @@ using System.Security.Principal;
 using System.Configuration.Install;
 
 /// <summary>
-/// Grants the BUILTIN\Users account full control of the application directory.
+/// Grants the BUILTIN\Users account modify rights on the application directory, which the
+/// update install, run as the signed-in user, writes to.
 /// </summary>
 namespace CustomInstallActions
 {
@@ -48,7 +49,7 @@ namespace CustomInstallActions
                     {
                         // Builtin Users group
                         SecurityIdentifier userAccount = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
-                        AddFileSecurity(targetDir, userAccount, FileSystemRights.FullControl, AccessControlType.Allow);
+                        AddFileSecurity(targetDir, userAccount, FileSystemRights.Modify, AccessControlType.Allow);
                     }
                     catch
                     {
