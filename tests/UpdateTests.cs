@@ -64,6 +64,7 @@ namespace TT.Tests
             Write(Path.Combine(app, "Db1", "Data.mdf"), "user data");
             var cabs = new List<UnpackInfo>()
             {
+                new UnpackInfo() { Filename = "Other.cab", FullFilename = Cab("Other.cab", "new.dll", "new"), DestinationPath = "Other", Action = UpdateManager.ACTION_CAB_REPLACEDIRECTORY },
                 new UnpackInfo() { Filename = "Core.cab", FullFilename = Cab("Core.cab", "readme.txt", "new"), DestinationPath = app, Action = "CABUnpack" },
                 new UnpackInfo() { Filename = "Lib.cab", FullFilename = Cab("Lib.cab", "new.dll", "new"), DestinationPath = "Release", Action = UpdateManager.ACTION_CAB_REPLACEDIRECTORY },
                 new UnpackInfo() { Filename = "Guide.cab", FullFilename = Cab("Guide.cab", "guide.txt", "guide"), DestinationPath = "Docs", Action = UpdateManager.ACTION_REPLACEFILE },
@@ -85,6 +86,7 @@ namespace TT.Tests
             Assert.True(File.Exists(Path.Combine(app, "Docs", "Guide.cab")));
             Assert.Equal("user data", File.ReadAllText(Path.Combine(app, "Db1", "Data.mdf")));
             Assert.Equal("shipped", File.ReadAllText(Path.Combine(app, "Db2", "Fresh.mdf")));
+            Assert.False(Directory.Exists(Path.Combine(app, "Other")));
             Assert.True(progress > 0);
             Assert.Empty(Directory.GetFiles(Path.Combine(root, "up date", UpdateManager.DIR_DOWNLOAD)));
         }
@@ -151,6 +153,7 @@ namespace TT.Tests
             serializer.Serialize(text, mru);
             var read = (MRU<string, RecentFile>)serializer.Deserialize(new StringReader(text.ToString()));
             Assert.Equal(new[] { "c.ttml", "a.ttml" }, read);
+            Assert.Equal(2, read.MaxCapacity);
             Assert.Equal("third", read["c.ttml"].Description);
         }
     }

@@ -276,7 +276,7 @@ namespace TT
 
             reader.ReadStartElement("maxCapacity");
             int maxCapacity = (int)capacitySerializer.Deserialize(reader);
-            MaxCapacity = 6;
+            MaxCapacity = maxCapacity;
             reader.ReadEndElement();
 
             while (reader.NodeType != XmlNodeType.EndElement)

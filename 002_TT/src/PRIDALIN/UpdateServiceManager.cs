@@ -305,8 +305,8 @@ namespace TT
         /// <returns>True if version A is newer (higher) than Version B, and False if it is not.</returns>
         protected bool IsNewer(string versionA, string versionB)
         {
-            string[] verA = versionA.Split(new char[]{'.'}, 4);
-            string[] verB = versionB.Split(new char[]{'.'}, 4);
+            string[] verA = (versionA ?? VERSION_DEFAULT).Split(new char[]{'.'}, 4);
+            string[] verB = (versionB ?? VERSION_DEFAULT).Split(new char[]{'.'}, 4);
 
             int aLength = verA.Length;
             int bLength = verB.Length;
@@ -369,7 +369,7 @@ namespace TT
         /// </summary>
         protected void CheckForBootStrap(TrainerComponent tc)
         {
-            if (tc.Installer == FILETYPE_BOOTSTRAP)
+            if (string.Compare(tc.Installer, FILETYPE_BOOTSTRAP, true) == 0)
             {
                 LaunchBootStrap = true;    // flag to notify Base Win App to launch
                                             //     the BootStrap Utility to avoid file locking issues.
@@ -420,6 +420,7 @@ namespace TT
 
                 long length = AUClient.DownloadFile(ref componentName, ref versionNo, out str);
 
+                using (str)
                 using (var fs = new FileStream(file, FileMode.CreateNew, FileAccess.Write))
                 {
                     const int size = 2048;
@@ -444,6 +445,8 @@ namespace TT
             }
             catch
             {
+                // Not in the update list, the component is neither installed nor recorded as installed.
+                updateList.Remove(tc);
                 Singleton<FeedbackManager>.Instance.ShowErrorMessage(Resources.FileError, Resources.DownLoadFailed + targetFilename);
             }
             

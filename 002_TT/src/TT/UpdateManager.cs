@@ -156,14 +156,15 @@ namespace TT
         }
 
         /// <summary>
-        /// Errors are shown but do not stop the install. With a null list the foreach throws after
-        /// the message, while an empty list still starts a worker.
+        /// A missing or empty list stops here after its message; a missing cabinet is shown but does
+        /// not stop the install.
         /// </summary>
         public virtual void GetTheUpdates(List<UnpackInfo> cabs)
         {
             if (cabs == null || cabs.Count < 1)
             {
                 Singleton<FeedbackManager>.Instance.ShowErrorMessage(Resources.FileError, Resources.CabFilesNotFound);
+                return;
             }
 
             foreach (UnpackInfo item in cabs)
@@ -363,8 +364,7 @@ namespace TT
                throw new Exception(Resources.OperationNotComplete, e.Error);
             }
 
-            // Result is null when bw_DoWork returned early, so the cabinets stay and
-            // UpdateComplete is not raised.
+            // Result holds the items that were installed, so a failed item keeps its cabinet.
             if (e.Result != null)
             {
                 List<UnpackInfo> utd = (List<UnpackInfo>)e.Result;
@@ -381,6 +381,7 @@ namespace TT
         {
             List<UnpackInfo> toTheDecompressor = (List<UnpackInfo>)e.Argument;
             bool nullify = false;
+            List<UnpackInfo> failed = new List<UnpackInfo>();
 
             foreach (UnpackInfo item in toTheDecompressor)
             {
@@ -412,6 +413,7 @@ namespace TT
                     }
                     catch
                     {
+                        failed.Add(item);
                         Singleton<FeedbackManager>.Instance.ShowErrorMessage(Resources.FileError, 
                             Resources.CouldNotReplaceFile + item.Filename);
                         continue;
@@ -426,11 +428,11 @@ namespace TT
                 {
                     if (string.Compare(item.Action, ACTION_CAB_REPLACEDIRECTORY, true) == 0)
                     {
-                        // A directory whose path lacks any of these names stops the whole loop, so
-                        // remaining items are skipped and Result stays null.
+                        // A directory whose path lacks any of these names is not emptied; the item is
+                        // skipped and the remaining items are installed.
                         if (!di.FullName.Contains("Telerik") && !di.FullName.Contains("Debug") && !di.FullName.Contains("Release"))
                         {
-                            return;
+                            continue;
                         }
                         // Deletes every file and then every subfolder, so the cabinet unpacks into
                         // an empty folder.
@@ -478,13 +480,14 @@ namespace TT
                 }
                 catch 
                 {
+                    failed.Add(item);
                     Singleton<FeedbackManager>.Instance.ShowErrorMessage(Resources.FileError,
                          Resources.CouldNotReplaceFile + item.Filename);
                 }
             }
 
-            // Handing the list back lets the completion handler delete the installed cabinets.
-            e.Result = toTheDecompressor;
+            // Handing the installed items back lets the completion handler delete their cabinets.
+            e.Result = toTheDecompressor.FindAll(item => !failed.Contains(item));
         }
 
 

@@ -19,12 +19,13 @@ namespace TT.Classes
             Offset.ValueChanged += new System.Windows.DependencyPropertyChangedEventHandler(ValueChanged);
         }
         /// <summary>
-        /// The format receives the offset's time span as argument 0 and the title as argument 1;
-        /// ToolTip stays unset until either changes.
+        /// The format receives the offset's time span (zero while Offset holds no time span) as
+        /// argument 0 and the title as argument 1; ToolTip stays unset until either changes.
         /// </summary>
         private void ValueChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
-            ToolTip.Value = String.Format(StringFormat, Offset.Value.TimeSpan.ToString(), Title.Value);
+            TimeSpan offset = Offset.Value.Type == System.Windows.Media.Animation.KeyTimeType.TimeSpan ? Offset.Value.TimeSpan : TimeSpan.Zero;
+            ToolTip.Value = String.Format(StringFormat, offset.ToString(), Title.Value);
         }
 
         public string StringFormat { get; set; }
