@@ -22,7 +22,7 @@ namespace TT
             {
                 cm.IsNewCode = true;
                 XElement codeExample = new XElement("codeexample",
-                    new XAttribute("offset", cm.CurrentPlayerOffset.Value.ToString()), new XAttribute("title", Properties.Resources.TitleNoTitleFound));
+                    new XAttribute("offset", cm.CurrentPlayerOffset.Value), new XAttribute("title", Properties.Resources.TitleNoTitleFound));
                 Singleton<AuthoringManager>.Instance.EditCodeExamples(Window.GetWindow(this), codeExample);
                 cm.IsNewCode = false;
             }

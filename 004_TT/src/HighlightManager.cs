@@ -145,7 +145,7 @@ namespace TT
                 items = new List<Highlight>();
                 _current = new TTHighlightCommand()
                 {
-                    Node = new XElement("highlight", new XAttribute("offset", offset.ToString())),
+                    Node = new XElement("highlight", new XAttribute("offset", offset)),
                     KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(offset)),
                     Parameters = items
                 };

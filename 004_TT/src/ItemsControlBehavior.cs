@@ -19,7 +19,7 @@ namespace TT
         /// </summary>
         public static readonly DependencyProperty AlternateItemContainerStyleProperty = DependencyProperty.RegisterAttached("AlternateItemContainerStyle", typeof(Style), typeof(ItemsControlBehavior), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, new PropertyChangedCallback(OnAlternateItemContainerStyleChanged)));
 
-        public static void SetAlternateItemContainerStyle(DependencyObject element, Brush value)
+        public static void SetAlternateItemContainerStyle(DependencyObject element, Style value)
         {
             element.SetValue(AlternateItemContainerStyleProperty, value);
         }

@@ -50,7 +50,9 @@ namespace TT
         private void _lbRecentFiles_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // Subscribed on each preview mouse-down and removed on the following mouse-up, so a
-            // release alone never loads a file.
+            // release alone never loads a file; a press whose mouse-up the list never saw leaves
+            // no second subscription behind.
+            _ucRecent.lbRecentFiles.MouseUp -= _lbRecentFiles_MouseUp;
             _ucRecent.lbRecentFiles.MouseUp += _lbRecentFiles_MouseUp;
         }
 

@@ -230,7 +230,7 @@ namespace TT
             _header.Components = (string)header.Element("components");
             _header.Video = (string)header.Element("video");
             double seconds;
-            double.TryParse((string)header.Element("duration"), out seconds);
+            double.TryParse((string)header.Element("duration"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds);
             _header.Duration.Value = TimeSpan.FromSeconds(seconds);
         }
 
@@ -250,7 +250,7 @@ namespace TT
                 header.SetElementValue("email", _header.Email);
                 header.SetElementValue("date", _header.Date);
                 header.SetElementValue("version", _header.Version);
-                header.SetElementValue("duration", _header.Duration.Value.TotalSeconds.ToString());
+                header.SetElementValue("duration", _header.Duration.Value.TotalSeconds);
                 header.SetElementValue("languages", _header.Languages);
                 header.SetElementValue("vsversions", _header.VSVersions);
                 header.SetElementValue("components", _header.Components);

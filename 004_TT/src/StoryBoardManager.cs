@@ -94,10 +94,11 @@ namespace TT
         }
 
         /// <summary>
-        /// Play is allowed when stopped or paused, but not while already running.
+        /// Play is allowed when stopped or paused, but not while already running; Stop while
+        /// running or paused.
         /// </summary>
         public bool CanPlay { get { return !_isPlaying || _isPaused; } }
-        public bool CanStop { get { return _isPlaying; } }
+        public bool CanStop { get { return _isPlaying || _isPaused; } }
 
         public bool IsPlaying { get { return _isPlaying; } }
         public bool IsPaused { get { return _isPaused; } }
@@ -576,6 +577,9 @@ namespace TT
 
             Singleton<CodeManager>.Instance.Clear();
             SetTimeInStatusBar(default(TimeSpan));
+            // The storyboard is gone, so the next Play begins it again.
+            _isPlaying = false;
+            _isPaused = false;
             UpdateButtonVisibilities();
         }
         #endregion

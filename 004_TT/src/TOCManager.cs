@@ -121,7 +121,7 @@ namespace TT
             {
                 return;
             }
-            XElement item = new XElement("tocitem", new XAttribute("title", Resources.TitleNoTitleFound), new XAttribute("offset", CurrentPlayerOffset.Value.ToString()));
+            XElement item = new XElement("tocitem", new XAttribute("title", Resources.TitleNoTitleFound), new XAttribute("offset", CurrentPlayerOffset.Value));
             XElement selected = SelectedTOCNode;
             if (selected != null)
             {

@@ -112,15 +112,15 @@ namespace TT
         /// </summary>
         private static void KeyTimeChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Keeps the XML node's offset attribute in step with KeyTime, written in seconds, so
-            // 1.5 s becomes "1.5".
+            // Keeps the XML node's offset attribute in step with KeyTime, written in seconds in the
+            // invariant culture, so 1.5 s becomes "1.5" everywhere.
             if (sender is TTCommand)
             {
                 XElement node = (sender as TTCommand).Node;
                 KeyTime time = (sender as TTCommand).KeyTime;
                 // Commands without a backing node are updated in memory only.
                 if (node != null)
-                    node.SetAttributeValue("offset", time.TimeSpan.TotalSeconds.ToString());
+                    node.SetAttributeValue("offset", time.TimeSpan.TotalSeconds);
             }
         }
 

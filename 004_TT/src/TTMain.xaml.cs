@@ -603,9 +603,9 @@ namespace TT
             int todayMonth = DateTime.Now.Month;
 
 
-            // The date is built from month, day and year with no separators. It is compared only
-            // as a string, so a match means a check has already been recorded today.
-            TodayDate = todayMonth.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Year.ToString();
+            // The date is built from two-digit month, two-digit day and year with no separators. It
+            // is compared only as a string, so a match means a check has already been recorded today.
+            TodayDate = todayMonth.ToString("00") + DateTime.Now.Day.ToString("00") + DateTime.Now.Year.ToString();
             lastUpdate = Singleton<UserProfileManager>.Instance.Profile.LastUpdate;
 
             if (TodayDate == lastUpdate)

@@ -288,9 +288,9 @@ namespace TT
                 //reselect the text for editing (when popup opens, current offset is selected)
                 TreeViewItem selectedItem = TreeViewHelper.ReturnItem(tvTOC, _tocMgr.SelectedTOCNode);
 
-                // Toggling IsSelected re-raises selection so the item's text block takes focus
-                // back from the popup.
-                if (selectedItem != null)
+                // Once the popup has closed, toggling IsSelected re-raises selection so the item's
+                // text block takes focus back; a popup left open keeps its input box focused.
+                if (selectedItem != null && !_activePopup.IsOpen)
                 {
                     selectedItem.IsSelected = false;
                     selectedItem.IsSelected = true;

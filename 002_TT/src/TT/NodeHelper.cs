@@ -19,8 +19,8 @@ namespace TT
             var attr = element.Attribute("offset");
             if (attr != null)
             {
-                // Parsing uses the current culture.
-                double.TryParse(attr.Value, out offset);
+                // Offsets are written in the invariant culture, so they are read in it too.
+                double.TryParse(attr.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out offset);
             }
             return offset;
         }

@@ -210,9 +210,9 @@ namespace TT
             };
 
             this.AutoUpdate = true;
-            // Month, day and year are joined without separators or padding, so 1 December 2009 and
-            // 11 February 2009 both give "1212009".
-            this.LastUpdate = DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Year.ToString();
+            // Two-digit month, two-digit day and year are joined without separators, so 1 December
+            // 2009 gives "12012009" and 11 February 2009 "02112009".
+            this.LastUpdate = DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + DateTime.Now.Year.ToString();
             this.PromptForDownloads = true;
             this.SelectedCulture = "de-DE";
         }
