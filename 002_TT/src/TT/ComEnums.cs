@@ -12,10 +12,10 @@ namespace TT
 
     /// <summary>
     /// The COM PENDINGMSG value that MessagePending returns: keep waiting for the reply, with the
-    /// default processing of the messages that arrive meanwhile (PENDINGMSG_WAITDEFPROCESS).
+    /// default processing of the messages that arrive meanwhile.
     /// </summary>
     public enum PENDINGMSG
     {
-        PENDINGMSG_WAITCALL = 2
+        PENDINGMSG_WAITDEFPROCESS = 2
     }
 }

@@ -12,8 +12,7 @@ namespace TT
         public static string GetUserCulture(ref bool found)
         {
             string userCulture = Singleton<UserProfileManager>.Instance.Profile.SelectedCulture;
-            CultureInfo[] array = CultureInfo.GetCultures(CultureTypes.AllCultures);
-            foreach (CultureInfo tempCultureInfo in array)
+            foreach (CultureInfo tempCultureInfo in CultureInfo.GetCultures(CultureTypes.AllCultures))
             {
                 if (tempCultureInfo.Name == userCulture && tempCultureInfo.Name != "") { found = true; break; }
             }

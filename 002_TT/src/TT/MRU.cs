@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using System.Xml;
 // ReSharper disable StaticFieldInGenericType
 
-// ReSharper disable once CheckNamespace
 namespace TT
 {
     public class MRUItem<K, V>
@@ -275,8 +274,7 @@ namespace TT
             }
 
             reader.ReadStartElement("maxCapacity");
-            int maxCapacity = (int)capacitySerializer.Deserialize(reader);
-            MaxCapacity = maxCapacity;
+            MaxCapacity = (int)capacitySerializer.Deserialize(reader);
             reader.ReadEndElement();
 
             while (reader.NodeType != XmlNodeType.EndElement)
@@ -324,8 +322,7 @@ namespace TT
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("value");
-                V value = item.Value;
-                valueSerializer.Serialize(writer, value);
+                valueSerializer.Serialize(writer, item.Value);
                 writer.WriteEndElement();
 
                 writer.WriteEndElement();

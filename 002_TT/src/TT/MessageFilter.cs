@@ -70,7 +70,7 @@ namespace TT
         int IOleMessageFilter.MessagePending(IntPtr hTaskCallee, int dwTickCount, int dwPendingType)
         {
             // dive into message loop
-            return (int)PENDINGMSG.PENDINGMSG_WAITCALL;
+            return (int)PENDINGMSG.PENDINGMSG_WAITDEFPROCESS;
         }
     }
 }

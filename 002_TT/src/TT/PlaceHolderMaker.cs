@@ -5,7 +5,6 @@ using System.Reflection;
 
 using TT.Properties;
 
-// ReSharper disable once CheckNamespace
 namespace TT
 {
     /// <summary>

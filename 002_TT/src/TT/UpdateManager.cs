@@ -380,7 +380,7 @@ namespace TT
         protected void bw_DoWork(object sender, DoWorkEventArgs e)
         {
             List<UnpackInfo> toTheDecompressor = (List<UnpackInfo>)e.Argument;
-            bool nullify = false;
+            bool unpack = false;
             List<UnpackInfo> failed = new List<UnpackInfo>();
 
             foreach (UnpackInfo item in toTheDecompressor)
@@ -448,7 +448,7 @@ namespace TT
                             dir.Delete(true);
                         }
 
-                        nullify = true;
+                        unpack = true;
                     }
                     else if (string.Compare(item.Action, ACTION_DONTOVERWRITE, true) == 0)
                     {
@@ -458,24 +458,24 @@ namespace TT
                         StringBuilder fileSB = new StringBuilder(item.Filename);
                         fileSB.Remove(fileSB.Length - 3, 3);
 
-                        string checkIfAuthoringExists = System.IO.Path.Combine(fqpn, fileSB.ToString() + FILETYPE_MDF);
+                        string databaseFile = System.IO.Path.Combine(fqpn, fileSB.ToString() + FILETYPE_MDF);
                         
                         // An existing database file is left in place and the cabinet is not
                         // unpacked.
-                        if (!File.Exists(checkIfAuthoringExists))
+                        if (!File.Exists(databaseFile))
                         {
-                             nullify = true;
+                             unpack = true;
                         }
                     }
                     else
-                        nullify = true;
+                        unpack = true;
 
-                    if (nullify == true)
+                    if (unpack)
                     {
                         _decompressor.DeCABWhole(_bw, e, fqpn, true);
  
                         // Reset so the next item decides afresh.
-                        nullify = false;
+                        unpack = false;
                     }
                 }
                 catch 

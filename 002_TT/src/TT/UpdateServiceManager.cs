@@ -6,7 +6,6 @@ using System.IO;
 using TT.Properties;
 using TT.ServiceReference1;
 
-// ReSharper disable once CheckNamespace
 namespace TT
 {
     /// <summary>

@@ -130,16 +130,15 @@ namespace TT
             // stored as an empty string. The empty name of the invariant culture matches as well.
             set
             {
-                var selectedValue = value;
                 // Builds the full culture list on every assignment, including each time the
                 // profile is deserialized.
-                var availableCultureInfoss = CultureInfo.GetCultures(CultureTypes.AllCultures);
+                var availableCultureInfos = CultureInfo.GetCultures(CultureTypes.AllCultures);
 
                 bool foundCulture = false;
 
-                foreach (CultureInfo item in availableCultureInfoss)
+                foreach (CultureInfo item in availableCultureInfos)
                 {
-                    if (item.Name == selectedValue)
+                    if (item.Name == value)
                     {
                         foundCulture = true;
                         break;

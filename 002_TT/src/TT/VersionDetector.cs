@@ -153,7 +153,7 @@ namespace TT
                 // installed.
                 if (parts.Length >= 2 && int.TryParse(parts[0], out version))
                 {
-                    installed = version >= MediaPlayerVersion ? true : false;
+                    installed = version >= MediaPlayerVersion;
                 }
             }
 
