@@ -19,9 +19,7 @@ namespace TT
 
             // Assumes the list is sorted by KeyTime; if it is not, the last matching entry in list
             // order is returned, not the latest in time.
-            IEnumerable<T> filteredCommands = commands.Where((cmd) => { return cmd.KeyTime.TimeSpan.TotalSeconds <= offset; });
-            T lastCommand = filteredCommands.LastOrDefault();
-            return lastCommand;
+            return commands.Where((cmd) => { return cmd.KeyTime.TimeSpan.TotalSeconds <= offset; }).LastOrDefault();
         }
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace TT
             // changed in that case.
             if (cbAuthenticationMethod.SelectedIndex < 0) return;
             AuthenticationMethod am = (AuthenticationMethod)cbAuthenticationMethod.SelectedItem;
-            bool sqlMode = ( am == TT.Classes.AuthenticationMethod.SQLServer ) ? true : false;
+            bool sqlMode = ( am == TT.Classes.AuthenticationMethod.SQLServer );
             setSQLVisibility(sqlMode);
         }
         

@@ -87,9 +87,7 @@ namespace TT
                 temp.Add(command);
             }
 
-            DiscreteDoubleKeyFrame dk = new DiscreteDoubleKeyFrame(key, eventTime);
-
-            _frames.KeyFrames.Add(dk);
+            _frames.KeyFrames.Add(new DiscreteDoubleKeyFrame(key, eventTime));
         }
 
         /// <summary>

@@ -368,7 +368,6 @@ namespace TT
             ContentControl myContentControl = (ContentControl)myDataTemplate.FindName("hlContent", myContent);
 
             ControlTemplate myControlTemplate = myContentControl.Template;
-            Grid myGrid = (Grid)myControlTemplate.FindName("hlGrid", myContentControl);
             TextBox tb = (TextBox)myControlTemplate.FindName("tbHighlight", myContentControl);
 
                 tb.Focus();

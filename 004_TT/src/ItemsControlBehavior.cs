@@ -77,7 +77,7 @@ namespace TT
                         // skipped.
                         if (container != null)
                             //set style for that container
-                            container.Style = (Style)alternateStyle;
+                            container.Style = alternateStyle;
                     }
                 }
 

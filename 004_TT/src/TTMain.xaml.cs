@@ -181,7 +181,7 @@ namespace TT
 
         public Slider timelineSlider
         {
-            get { return timelineControl2.Slider; }
+            get { return timelineControl.Slider; }
         }
 
         #endregion
@@ -202,7 +202,7 @@ namespace TT
             // relies on the same check.
             if (Singleton<AuthoringManager>.Instance.CanAuthor)
             {
-                timelineControl2.CreateTimelineControl();
+                timelineControl.CreateTimelineControl();
             }
 
             Singleton<HighlightManager>.Instance.Init(hiHighlights.lbHighlights);
@@ -553,14 +553,14 @@ namespace TT
             SplineDoubleKeyFrame splineDoubleKeyFrame = keyFrameCollection[0] as SplineDoubleKeyFrame;
             // For example, an ActualWidth of 1024 gives a collapse target of 642 and an expand
             // target of 1406. The collapse target is the window width without the right panel.
-            _newWidthMin = (this.ActualWidth) - 382;
+            _newWidthMin = (this.ActualWidth) - RIGHT_PANEL_WIDTH;
             splineDoubleKeyFrame.Value = _newWidthMin;
 
             Storyboard OnClickMax = this.FindResource("OnClickMax") as Storyboard;
             DoubleAnimationUsingKeyFrames animateWidthMax = OnClickMax.Children[1] as DoubleAnimationUsingKeyFrames;
             DoubleKeyFrameCollection keyFrameCollectionMax = animateWidthMax.KeyFrames;
             SplineDoubleKeyFrame splineDoubleKeyFrameMax = keyFrameCollectionMax[0] as SplineDoubleKeyFrame;
-            _newWidthMax = (this.ActualWidth) + 382;
+            _newWidthMax = (this.ActualWidth) + RIGHT_PANEL_WIDTH;
             splineDoubleKeyFrameMax.Value = _newWidthMax;
         }
 
@@ -596,19 +596,15 @@ namespace TT
 
         bool TimeToCheckForUpdates()
         {
-            string TodayDate;
+            string todayDate;
             string lastUpdate;
-
-
-            int todayMonth = DateTime.Now.Month;
-
 
             // The date is built from two-digit month, two-digit day and year with no separators. It
             // is compared only as a string, so a match means a check has already been recorded today.
-            TodayDate = todayMonth.ToString("00") + DateTime.Now.Day.ToString("00") + DateTime.Now.Year.ToString();
+            todayDate = DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + DateTime.Now.Year.ToString();
             lastUpdate = Singleton<UserProfileManager>.Instance.Profile.LastUpdate;
 
-            if (TodayDate == lastUpdate)
+            if (todayDate == lastUpdate)
             {
                 return false;
             }
@@ -616,7 +612,7 @@ namespace TT
             {
                 // The day is recorded whether or not an update check actually runs, so a check is
                 // attempted at most once per day.
-                Singleton<UserProfileManager>.Instance.Profile.LastUpdate = TodayDate;
+                Singleton<UserProfileManager>.Instance.Profile.LastUpdate = todayDate;
                 return true;
             }
         }
@@ -1132,7 +1128,7 @@ namespace TT
 
         private void Expand_Completed(object sender, EventArgs e)
         {
-            RightPanel.Width = 382;
+            RightPanel.Width = RIGHT_PANEL_WIDTH;
             _state = TrainerWindowState.Normal;
         }
        

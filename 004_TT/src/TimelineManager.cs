@@ -196,18 +196,18 @@ namespace TT
 
         private void AddCodeElements(XElement root)
         {
-            List<TTSourceCommand> csrcs = Singleton<CodeManager>.Instance.SourceCommands;
+            List<TTSourceCommand> codeCommands = Singleton<CodeManager>.Instance.SourceCommands;
 
             int n = 0;
 
-            foreach (TTSourceCommand cmd in csrcs)
+            foreach (TTSourceCommand cmd in codeCommands)
             {
                 // Only code commands with at least one start point get a block, so the CodeBlock
                 // numbers skip nothing but may not match list positions; a null Parameters or a
                 // non-list value would throw here.
-                var f = cmd.Parameters as List<StartPoint>;
+                var startPoints = cmd.Parameters as List<StartPoint>;
 
-                if (f.Count > 0)
+                if (startPoints.Count > 0)
                 {
                     n++;
 

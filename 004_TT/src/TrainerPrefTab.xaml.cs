@@ -31,8 +31,7 @@ namespace TT
             var items = new List<string>();
             // The automatic option goes first, ahead of the comma-separated supported cultures.
             items.Add(Properties.Resources.PrefsCultureAutomatic);
-            var sa = BrowserHelper.AvailableCultures.Split(',');
-            foreach (var s in sa)
+            foreach (var s in BrowserHelper.AvailableCultures.Split(','))
             {
                 items.Add(s);
             }
